@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Ink;
 using System.Windows.Input;
 using System.Windows.Media.Animation;
 using System.Windows.Navigation;
@@ -16,16 +15,10 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using GartatiaTools;
-using GartatiaTools.Display;
-using GartatiaTools.Interop;
-using GartatiaTools.Input;
-using GartatiaTools.MediaPlayer;
-using GartatiaTools.Input.Touch;
 
 
 using XLiveForms = OpenXLive.Silverlight;
 using X = OpenXLive;
-using XF = OpenXLive.Forms;
 using XFeatures = OpenXLive.Features;
 
 
@@ -260,7 +253,7 @@ namespace LightsUp
         {
             get
             {
-				return false;
+				return _IsTrialMode;
             }
         }
 

@@ -1,6 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
-using JasonTools;
+using GartatiaTools;
 
 namespace LightsUp
 {

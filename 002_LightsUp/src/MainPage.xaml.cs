@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Ink;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
@@ -12,10 +11,6 @@ using Microsoft.Phone.Shell;
 using C = GartatiaTools;
 using G1 = LightsUp.GameComponents;
 using GL = LightsUp.GameLogics;
-using INTRP1 = GartatiaTools.Interop;
-using M = GartatiaTools.MediaPlayer;
-using T = GartatiaTools.Input.Touch;
-using U = GartatiaTools.Display;
 using XNAA = Microsoft.Xna.Framework.Audio;
 using XNAC = Microsoft.Xna.Framework;
 using XNAG = Microsoft.Xna.Framework.Graphics;
@@ -23,10 +18,7 @@ using XNAI = Microsoft.Xna.Framework.Input;
 using XNAM = Microsoft.Xna.Framework.Media;
 using X = OpenXLive;
 using XLiveForms = OpenXLive.Silverlight;
-using XF = OpenXLive.Forms;
-using XController = OpenXLive.Controller;
 using XFeatures = OpenXLive.Features;
-using XFull = OpenXLive.Features.FullScreenBoard;
 
 
 namespace LightsUp
@@ -40,11 +32,11 @@ namespace LightsUp
         private string MonsterBarkSoundPath = "Audio/MonsterBark4.wav";
         XNAA.SoundEffectInstance SEI_MonsterBark;
 
-        private readonly string _MusicPath = "/Audio/MonsterCrisisPre.mp3";
+        private readonly string _MusicPath = "Audio/MonsterCrisisPre.mp3";
 
         ContinueOrNew _ContinueOrNew = new ContinueOrNew();
 
-        GartatiaMessageBox _GartatiaMessageBox = new GartatiaMessageBox("哎呀，連接不太順利耶！稍候片刻再试试看吧。");
+        JasonMessageBox _GartatiaMessageBox = new JasonMessageBox("哎呀，連接不太順利耶！稍候片刻再试试看吧。");
 
         #endregion
         #region Lifecycle Event Handler

@@ -2,7 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using Microsoft.Phone.Controls;
-using JasonTools;
+using GartatiaTools;
 
 namespace LightsUp
 {

@@ -5,15 +5,6 @@ using GartatiaTools;
 
 namespace LightsUp
 {
-    /// <summary>
-    /// Outcome of the reset confirmation popup.
-    /// </summary>
-    public enum ConfirmResult
-    {
-        Yes,
-        No
-    }
-
     public partial class ResetConfirm : UserControl
     {
         public ConfirmResult DialogResult;

@@ -1,6 +1,6 @@
 using System.Windows;
 using System.Windows.Navigation;
-using JasonTools;
+using GartatiaTools;
 using Microsoft.Phone.Controls;
 
 namespace LightsUp

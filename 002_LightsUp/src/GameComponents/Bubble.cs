@@ -6,7 +6,7 @@ using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Graphics;
 using GameInfrastructure;
 using LightsUp.GameLogics;
-using JasonElectricEffect;
+using GartatiaElectricEffect;
 
 namespace LightsUp.GameComponents
 {

@@ -11,6 +11,7 @@ using Microsoft.Phone.Controls;
 using Microsoft.Phone.Shell;
 
 using GameInfrastructure;
+using GameComponent = GameInfrastructure.GameComponent;
 
 namespace LightsUp.GameComponents
 {

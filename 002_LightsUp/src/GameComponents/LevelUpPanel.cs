@@ -60,15 +60,15 @@ namespace LightsUp.GameComponents
             LevelText = "Level " + CoreLogic.CurrentGameLevel.Level;
 
             GamePage.NonStopComponentsPost.Add(this);
-            SetPosition(GamePage.ScreenWidth / 2f, GamePage.ScreenHeight / 2f);
+            SetPosition((float)GamePage.ScreenWidth / 2f, (float)GamePage.ScreenHeight / 2f);
             Fade(0, 255, Global.PausePanelMovementDuration);
 
-            ClapperBoard.SetPosition(GamePage.ScreenWidth / 2f, -GamePage.ScreenHeight / 2f);
-            ClapperBoard.MoveTo(GamePage.ScreenWidth / 2f, 220f, Global.PausePanelMovementDuration,
+            ClapperBoard.SetPosition((float)GamePage.ScreenWidth / 2f, -(float)GamePage.ScreenHeight / 2f);
+            ClapperBoard.MoveTo((float)GamePage.ScreenWidth / 2f, 220f, Global.PausePanelMovementDuration,
                ClapperBoard_MovingStopped);
 
-            ClapperBoardForeground.SetPosition(GamePage.ScreenWidth / 2f, -GamePage.ScreenHeight / 2f);
-            ClapperBoardForeground.MoveTo(GamePage.ScreenWidth / 2f, 220f, Global.PausePanelMovementDuration);
+            ClapperBoardForeground.SetPosition((float)GamePage.ScreenWidth / 2f, -(float)GamePage.ScreenHeight / 2f);
+            ClapperBoardForeground.MoveTo((float)GamePage.ScreenWidth / 2f, 220f, Global.PausePanelMovementDuration);
 
             IsShown = true;
         }
@@ -101,11 +101,11 @@ namespace LightsUp.GameComponents
                     }
                 });
 
-            ClapperBoard.MoveTo(GamePage.ScreenWidth / 2f, -GamePage.ScreenHeight / 2f, Global.PausePanelMovementDuration, (sender) =>
+            ClapperBoard.MoveTo((float)GamePage.ScreenWidth / 2f, -(float)GamePage.ScreenHeight / 2f, Global.PausePanelMovementDuration, (sender) =>
             {
             });
 
-            ClapperBoardForeground.MoveTo(GamePage.ScreenWidth / 2f, -GamePage.ScreenHeight / 2f, Global.PausePanelMovementDuration);
+            ClapperBoardForeground.MoveTo((float)GamePage.ScreenWidth / 2f, -(float)GamePage.ScreenHeight / 2f, Global.PausePanelMovementDuration);
 
             // IsShown turns false as soon as hiding begins, while the fade-out is still running.
             IsShown = false;

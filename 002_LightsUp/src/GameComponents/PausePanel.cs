@@ -4,6 +4,7 @@ using System.Windows;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using GameInfrastructure;
+using GameComponent = GameInfrastructure.GameComponent;
 using LightsUp.GameLogics;
 
 namespace LightsUp.GameComponents
@@ -82,16 +83,16 @@ namespace LightsUp.GameComponents
             this.HighScore = this.App.ClassicLocalHighScore;
             this.GamePage.NonStopComponentsPost.Add(this);
 
-            this.SetPosition(this.GamePage.ScreenWidth / 2f, this.GamePage.ScreenHeight / 2f);
+            this.SetPosition((float)this.GamePage.ScreenWidth / 2f, (float)this.GamePage.ScreenHeight / 2f);
             // The mask fades from alpha 0 to 255 while the board and buttons slide in.
             this.Fade(0, (int)Color.White.A, Global.PausePanelMovementDuration);
 
             this.ClapperBoard.Rotation = InitialRotation;
             // Starts half a screen height above the top and drops to y 220.
-            this.ClapperBoard.SetPosition(this.GamePage.ScreenWidth / 2f, -this.GamePage.ScreenHeight / 2f);
-            this.ClapperBoard.MoveTo(this.GamePage.ScreenWidth / 2f, 220, Global.PausePanelMovementDuration);
-            this.ClapperBoardForeground.SetPosition(this.GamePage.ScreenWidth / 2f, -this.GamePage.ScreenHeight / 2f);
-            this.ClapperBoardForeground.MoveTo(this.GamePage.ScreenWidth / 2f, 220, Global.PausePanelMovementDuration);
+            this.ClapperBoard.SetPosition((float)this.GamePage.ScreenWidth / 2f, -(float)this.GamePage.ScreenHeight / 2f);
+            this.ClapperBoard.MoveTo((float)this.GamePage.ScreenWidth / 2f, 220, Global.PausePanelMovementDuration);
+            this.ClapperBoardForeground.SetPosition((float)this.GamePage.ScreenWidth / 2f, -(float)this.GamePage.ScreenHeight / 2f);
+            this.ClapperBoardForeground.MoveTo((float)this.GamePage.ScreenWidth / 2f, 220, Global.PausePanelMovementDuration);
 
             this.GamePage.NonStopComponentsPost.Add(this.ResumeButton);
             // With a 480-wide screen, Resume starts at x -240 and moves by 480 to the centre, 240.
@@ -99,13 +100,13 @@ namespace LightsUp.GameComponents
             this.ResumeButton.SetPosition(-(float)this.GamePage.ScreenWidth / 2, (float)480);
             // A button only starts listening once its slide-in finishes, so taps during the
             // animation are ignored.
-            this.ResumeButton.MoveBy(this.GamePage.ScreenWidth, 0, Global.PausePanelMovementDuration, (sender) => { this.ResumeButton.StartListening(); });
+            this.ResumeButton.MoveBy((float)this.GamePage.ScreenWidth, 0, Global.PausePanelMovementDuration, (sender) => { this.ResumeButton.StartListening(); });
             this.GamePage.NonStopComponentsPost.Add(this.RestartButton);
             this.RestartButton.SetPosition((float)this.GamePage.ScreenWidth * 3 / 2, (float)600);
-            this.RestartButton.MoveBy(-this.GamePage.ScreenWidth, 0, Global.PausePanelMovementDuration, (sender) => { this.RestartButton.StartListening(); });
+            this.RestartButton.MoveBy(-(float)this.GamePage.ScreenWidth, 0, Global.PausePanelMovementDuration, (sender) => { this.RestartButton.StartListening(); });
             this.GamePage.NonStopComponentsPost.Add(this.QuitButton);
             this.QuitButton.SetPosition(-(float)this.GamePage.ScreenWidth / 2, (float)720);
-            this.QuitButton.MoveBy(this.GamePage.ScreenWidth, 0, Global.PausePanelMovementDuration, (sender) => { this.QuitButton.StartListening(); });
+            this.QuitButton.MoveBy((float)this.GamePage.ScreenWidth, 0, Global.PausePanelMovementDuration, (sender) => { this.QuitButton.StartListening(); });
 
             // Set at once, before the slide-in ends.
             this.IsShown = true;
@@ -145,11 +146,11 @@ namespace LightsUp.GameComponents
                     this.OnHide();
                 }
             });
-            this.ClapperBoard.MoveTo(this.GamePage.ScreenWidth / 2f, -this.GamePage.ScreenHeight / 2f, Global.PausePanelMovementDuration, (sender) => { });
-            this.ClapperBoardForeground.MoveTo(this.GamePage.ScreenWidth / 2f, -this.GamePage.ScreenHeight / 2f, Global.PausePanelMovementDuration);
-            this.ResumeButton.MoveBy(-this.GamePage.ScreenWidth, 0, Global.PausePanelMovementDuration, (sender) => { var component = sender as GameComponent; this.GamePage.NonStopComponentsPost.Remove(component); });
-            this.RestartButton.MoveBy(this.GamePage.ScreenWidth, 0, Global.PausePanelMovementDuration, (sender) => { var component = sender as GameComponent; this.GamePage.NonStopComponentsPost.Remove(component); });
-            this.QuitButton.MoveBy(-this.GamePage.ScreenWidth, 0, Global.PausePanelMovementDuration, (sender) => { var component = sender as GameComponent; this.GamePage.NonStopComponentsPost.Remove(component); });
+            this.ClapperBoard.MoveTo((float)this.GamePage.ScreenWidth / 2f, -(float)this.GamePage.ScreenHeight / 2f, Global.PausePanelMovementDuration, (sender) => { });
+            this.ClapperBoardForeground.MoveTo((float)this.GamePage.ScreenWidth / 2f, -(float)this.GamePage.ScreenHeight / 2f, Global.PausePanelMovementDuration);
+            this.ResumeButton.MoveBy(-(float)this.GamePage.ScreenWidth, 0, Global.PausePanelMovementDuration, (sender) => { var component = sender as GameComponent; this.GamePage.NonStopComponentsPost.Remove(component); });
+            this.RestartButton.MoveBy((float)this.GamePage.ScreenWidth, 0, Global.PausePanelMovementDuration, (sender) => { var component = sender as GameComponent; this.GamePage.NonStopComponentsPost.Remove(component); });
+            this.QuitButton.MoveBy(-(float)this.GamePage.ScreenWidth, 0, Global.PausePanelMovementDuration, (sender) => { var component = sender as GameComponent; this.GamePage.NonStopComponentsPost.Remove(component); });
 
             // Cleared when the slide-out starts, not when it ends.
             this.IsShown = false;

@@ -1,6 +1,6 @@
 using System;
 using Microsoft.Xna.Framework.Graphics;
-using JasonTools;
+using GartatiaTools;
 
 namespace LightsUp.GameComponents {
     /// <summary>

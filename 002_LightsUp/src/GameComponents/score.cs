@@ -1,4 +1,5 @@
 using GameInfrastructure;
+using DrawableGameComponent = GameInfrastructure.DrawableGameComponent;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using LightsUp.GameComponents;
 using System.Linq;
+using GameInfrastructure;
 
 namespace LightsUp.GameLogics
 {

@@ -2,13 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Documents;
-using System.Windows.Ink;
 using System.Windows.Media.Animation;
 using System.Windows.Navigation;
-using System.Windows.Threading;
 using Microsoft.Phone.Controls;
-using Microsoft.Phone.Net.NetworkInformation;
 using Microsoft.Phone.Shell;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
@@ -20,6 +16,7 @@ using Microsoft.Xna.Framework.Media;
 using System.ComponentModel;
 using GartatiaTools;
 using GameInfrastructure;
+using GameComponentCollection = GameInfrastructure.GameComponentCollection;
 using LightsUp.GameLogics;
 using LightsUp.GameComponents;
 using GartatiaElectricEffect;
@@ -972,7 +969,7 @@ namespace LightsUp
                     foreach (var bug in CoreLogic.Bugs)
                         bug.ShouldMoveForward = false;
 
-                    cell.Burn(FromDirection);
+                    cell.Burn(FromDirection, null);
                     PlayThunderSoundeEffect();
                     CoreLogic.CurrentGameState = GameState.Burning;
                     // Marks this burn as lightning-started, so refills during it do not raise
@@ -1303,7 +1300,7 @@ namespace LightsUp
             {
                 LightningEffect.ElectricEffect.ClearFlows();
                 this.Components.Remove(LightningEffect);
-                this.AimingHelper.Hide(true);
+                this.AimingHelper.Hide(true, null);
             }
             else
             {

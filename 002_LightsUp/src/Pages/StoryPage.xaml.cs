@@ -1,13 +1,12 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Ink;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Navigation;
 using Microsoft.Phone.Controls;
 using Microsoft.Xna.Framework.Media;
-using JasonTools;
+using GartatiaTools;
 using LightsUp.GameComponents;
 
 namespace LightsUp {

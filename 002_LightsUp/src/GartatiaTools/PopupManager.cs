@@ -1,0 +1,36 @@
+using System.Collections.Generic;
+using System.Windows.Controls;
+
+namespace GartatiaTools
+{
+    /// <summary>
+    /// Knows the open PopupCotainers, so a control shown in one can close it.
+    /// </summary>
+    public static class PopupManager
+    {
+        private static readonly List<PopupCotainer> openContainers = new List<PopupCotainer>();
+
+        /// <summary>
+        /// Closes the container showing the content; nothing happens when none shows it. The
+        /// second argument is accepted for the callers that pass one and is not used.
+        /// </summary>
+        public static void CloseMeAsPopup(UserControl content, object arg = null)
+        {
+            PopupCotainer container = openContainers.Find(c => c.Content == content);
+            if (container != null)
+            {
+                container.Close();
+            }
+        }
+
+        internal static void Register(PopupCotainer container)
+        {
+            openContainers.Add(container);
+        }
+
+        internal static void Unregister(PopupCotainer container)
+        {
+            openContainers.Remove(container);
+        }
+    }
+}
