@@ -40,23 +40,3 @@ namespace GartatiaTools
         }
     }
 }
-
-namespace LightsUp
-{
-    /// <summary>
-    /// The same two calls for the files of namespace LightsUp that import no tools namespace
-    /// (TrialPage).
-    /// </summary>
-    public static class ImageCacheExtension
-    {
-        public static void ReleaseCache(this Image image)
-        {
-            GartatiaTools.ImageExtension.ReleaseCache(image);
-        }
-
-        public static void ReattachSource(this Image image)
-        {
-            GartatiaTools.ImageExtension.ReattachSource(image);
-        }
-    }
-}

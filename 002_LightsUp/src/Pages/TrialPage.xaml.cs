@@ -3,6 +3,7 @@ using System;
 using System.Windows;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework;
+using GartatiaTools;
 
 namespace LightsUp
 {
