@@ -205,6 +205,8 @@ namespace System.Windows
             {
                 throw Error(ctx, el, "creating " + type.FullName + " failed: " + ex.InnerException.Message, ex.InnerException);
             }
+            if (obj is Timeline timeline)
+                timeline.NameScope = ctx.Names; // where Storyboard.TargetName is looked up
             ApplyElement(ctx, obj, el);
             return obj;
         }

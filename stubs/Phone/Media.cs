@@ -1,7 +1,7 @@
 // Stand-in for Silverlight's media and animation on Windows Phone (System.Windows.Media, .Imaging,
 // .Animation, System.Windows.Shapes, visual states): the phone is not rebuilt here; only the members
-// LightsUp and its start program use. Nothing is drawn and animations change no property: storyboards
-// keep time on the host's clock and raise Completed after their duration.
+// LightsUp and its start program use. Nothing is drawn: storyboards keep time on the host's clock and
+// raise Completed after their duration; a DoubleAnimation sets its target's property as it runs.
 
 using System;
 using System.Collections;
@@ -313,6 +313,8 @@ namespace System.Windows.Media.Animation
     {
         internal string TargetName;
         internal string TargetProperty;
+        /// <summary>The names of the XAML the timeline was loaded from (for TargetName).</summary>
+        internal Dictionary<string, object> NameScope;
 
         public Duration Duration { get; set; } = Duration.Automatic;
         public TimeSpan? BeginTime { get; set; } = TimeSpan.Zero;
@@ -405,6 +407,8 @@ namespace System.Windows.Media.Animation
         {
             _Time = TimeSpan.Zero;
             _Filling = false;
+            foreach (Timeline child in Children)
+                (child as DoubleAnimation)?.Start();
             if (!_Active)
             {
                 _Active = true;
@@ -454,6 +458,8 @@ namespace System.Windows.Media.Animation
                     continue;
                 sb._Time += elapsed;
                 TimeSpan? end = sb.ActiveSpan;
+                foreach (Timeline child in sb.Children)
+                    (child as DoubleAnimation)?.Apply(end != null && sb._Time > end.Value ? end.Value : sb._Time);
                 if (end != null && sb._Time >= end.Value)
                 {
                     sb._Active = false;
@@ -479,12 +485,44 @@ namespace System.Windows.Media.Animation
         }
     }
 
-    /// <summary>An animation of a double: kept for its timing only (no property changes here).</summary>
+    /// <summary>
+    /// An animation of a double property of the element named by Storyboard.TargetName: from From (or
+    /// the value at Begin) to To, in a straight line over its Duration, holding To at the end.
+    /// </summary>
     public sealed class DoubleAnimation : Timeline
     {
+        private object _Target;
+        private Reflection.PropertyInfo _Property;
+        private double _Start;
+
         public double? From { get; set; }
         public double? To { get; set; }
         public double? By { get; set; }
+
+        /// <summary>The storyboard begins: finds the target and its property (a plain name, "Opacity") and the start value.</summary>
+        internal void Start()
+        {
+            _Property = null;
+            if (NameScope == null || TargetName == null || TargetProperty == null || !NameScope.TryGetValue(TargetName, out _Target))
+                return;
+            _Property = _Target.GetType().GetProperty(TargetProperty);
+            if (_Property == null || _Property.PropertyType != typeof(double))
+                _Property = null;
+            else
+                _Start = From ?? (double)_Property.GetValue(_Target);
+        }
+
+        /// <summary>Sets the value due at this time into the storyboard.</summary>
+        internal void Apply(TimeSpan time)
+        {
+            TimeSpan local = time - (BeginTime ?? TimeSpan.Zero);
+            if (_Property == null || local < TimeSpan.Zero)
+                return;
+            TimeSpan span = IterationSpan ?? TimeSpan.Zero;
+            double progress = span <= TimeSpan.Zero ? 1 : Math.Min(1, local.Ticks / (double)span.Ticks);
+            double to = To ?? _Start;
+            _Property.SetValue(_Target, _Start + (to - _Start) * progress);
+        }
 
         /// <summary>An animation with an Automatic duration lasts one second, as on the phone.</summary>
         internal override TimeSpan? NaturalDuration
