@@ -12,6 +12,7 @@ using LightsUp.GameLogics;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Media;
 using OpenXLive;
+using OpenXLive.Silverlight;
 using Xunit;
 
 namespace LightsUp.Tests
@@ -259,11 +260,13 @@ namespace LightsUp.Tests
         [Fact]
         public void GameCenterOpensWithAValidSessionElseTheMessageBoxShows()
         {
-            Assert.Contains("[game center]", Phone.Run("tap gameCenterButton"));
-            Assert.Empty(Popup.OpenPopups);
+            Phone.Run("tap gameCenterButton");
+            Assert.IsType<LobbyPage>(CurrentPage);
+            Phone.Run("back");
+            Assert.IsType<MainPage>(CurrentPage);
 
             XLiveGameManager.CurrentSession.Close(); // the game center cannot be reached
-            Assert.DoesNotContain("[game center]", Phone.Run("tap gameCenterButton"));
+            Phone.Run("tap gameCenterButton");
             Assert.IsType<JasonMessageBox>(Popup.OpenPopups.Single().Child);
             Phone.Run("tap okButton");
             Assert.Empty(Popup.OpenPopups);

@@ -326,6 +326,8 @@ namespace LightsUp.GameLogics
                     if (Bubbles[Board_Y, Board_X] == null)
                     {
                         newBubble = GetBubble(gamePage, null);
+                        newBubble.Board_X = Board_X;
+                        newBubble.Board_Y = Board_Y;
 
                         // Prevent generate already auto-burnt bubble
                         connectionTree.Clear();
@@ -341,7 +343,10 @@ namespace LightsUp.GameLogics
                             alterBubble = GetBubble(gamePage, newBubble);
                             if (alterBubble == newBubble)   // No more candidate
                                 break;
+                            alterBubble.Board_X = Board_X;
+                            alterBubble.Board_Y = Board_Y;
                             connectionTree.Clear();
+                            leftBorderDetected = rightBorderDetected = false;
                             GetConnectionTree(alterBubble, ref connectionTree, ref leftBorderDetected, ref rightBorderDetected);
                             newBubble = alterBubble;
                         }

@@ -1,6 +1,5 @@
 // Stand-in for OpenXLive's Silverlight forms (the game center's own pages, which are not here):
-// only the members LightsUp uses. Not the original. The forms are not shown; what they would show
-// is printed.
+// only the members LightsUp uses. Not the original. Both forms open the stand-in LobbyPage.
 using System;
 using System.Windows;
 using Microsoft.Phone.Controls;
@@ -20,26 +19,19 @@ namespace OpenXLive.Silverlight
         }
 
         /// <summary>
-        /// On the phone this opens the game center's lobby over the page. Here it prints it.
+        /// Opens the game center's lobby from the page.
         /// </summary>
         public static void ShowGameCenter(PhoneApplicationPage page)
         {
-            Console.WriteLine("[game center] The game center would open here over " + PageName(page)
-                + " (" + GameCenterServer.Describe() + ").");
+            page.NavigationService.Navigate(new Uri(LobbyPage.LobbyUri, UriKind.Relative));
         }
 
         /// <summary>
-        /// On the phone this opens the leaderboards over the page. Here it prints the scores held.
+        /// Opens the leaderboards (the lobby, with the scores held) from the page.
         /// </summary>
         public static void ShowLeaderboards(PhoneApplicationPage page)
         {
-            Console.WriteLine("[game center] The leaderboards would open here over " + PageName(page)
-                + " (" + GameCenterServer.Describe() + ").");
-        }
-
-        private static string PageName(PhoneApplicationPage page)
-        {
-            return page == null ? "no page" : page.GetType().Name;
+            ShowGameCenter(page);
         }
     }
 }
