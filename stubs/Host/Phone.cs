@@ -41,6 +41,7 @@ namespace Host
             "  slide NAME VALUE    move the named slider to VALUE and lift the finger\n" +
             "  swipe NAME INDEX    show panorama item INDEX (or: next, prev)\n" +
             "  click X Y           tap the XNA board at page coordinates X Y\n" +
+            "  drag X1 Y1 X2 Y2    drag a finger on the XNA board from X1 Y1 to X2 Y2\n" +
             "  back                press the Back key\n" +
             "  wait SECONDS        let the phone run that long\n" +
             "  show                describe the page, its visible named elements and popups\n" +
@@ -290,6 +291,18 @@ namespace Host
                     Click(x, y);
                     return true;
 
+                case "drag":
+                    if (!Need(words, 5, "drag X1 Y1 X2 Y2", output)) return false;
+                    var at = new float[4];
+                    for (int i = 0; i < 4; i++)
+                        if (!float.TryParse(words[i + 1], NumberStyles.Float, CultureInfo.InvariantCulture, out at[i]))
+                        {
+                            output.WriteLine("drag takes page coordinates, e.g. drag 400 100 240 500");
+                            return false;
+                        }
+                    Drag(new Vector2(at[0], at[1]), new Vector2(at[2], at[3]));
+                    return true;
+
                 case "quit":
                     Guard(() => Frame.CloseApplication());
                     output.WriteLine("the application closed");
@@ -395,10 +408,29 @@ namespace Host
         }
 
         /// <summary>
+        /// A drag on the XNA board: the finger goes down at one point, moves to the other over ten
+        /// frames and is lifted there, reported as Click reports its tap.
+        /// </summary>
+        public void Drag(Vector2 from, Vector2 to)
+        {
+            const int Steps = 10;
+            _TouchScript.Enqueue(() => { AddTouchPanelEvent(TouchLocationState.Pressed, from); Touch.ReportFrame(TouchAction.Down, new WPoint(from.X, from.Y)); });
+            for (int i = 1; i <= Steps; i++)
+            {
+                Vector2 position = Vector2.Lerp(from, to, i / (float)Steps);
+                _TouchScript.Enqueue(() => { AddTouchPanelEvent(TouchLocationState.Moved, position); Touch.ReportFrame(TouchAction.Move, new WPoint(position.X, position.Y)); });
+            }
+            _TouchScript.Enqueue(() => { AddTouchPanelEvent(TouchLocationState.Released, to); Touch.ReportFrame(TouchAction.Up, new WPoint(to.X, to.Y)); });
+            while (_TouchScript.Count > 0 && !IsClosed)
+                Advance(FrameTime);
+            Advance(FrameTime);
+        }
+
+        /// <summary>
         /// Feeds MonoGame's TouchPanel of the game window (its internal AddEvent, the path its own
         /// mouse and touch input take), scaled back from the panel's display size to the window's.
         /// </summary>
-        private static void AddTouchPanelEvent(TouchLocationState state, Vector2 position)
+        public static void AddTouchPanelEvent(TouchLocationState state, Vector2 position)
         {
             GameWindow window = PrimaryWindow;
             if (window == null)
