@@ -15,7 +15,7 @@ namespace LightsUp.Tests
     /// The board: GamePage's frame loop over CoreLogic, run from the start of the application.
     /// The tests lay a wire across row 6 through the game's own members and tap its one break.
     /// </summary>
-    public class BoardTests : PhoneTest
+    public class BoardTests : BoardTest
     {
         private const int WireRow = 6;
 
@@ -24,7 +24,7 @@ namespace LightsUp.Tests
         [Fact]
         public void ANewGameFillsTheBoardAndWaitsForTheFinger()
         {
-            StartGame("New");
+            StartGame();
 
             Assert.IsType<GamePage>(CurrentPage);
             Assert.Equal(40, Cells().Count());
@@ -34,14 +34,14 @@ namespace LightsUp.Tests
 
             // A refill never draws a cell that links the borders by itself: the gap at row 6,
             // column 2 has a wire from the left border on its left and one from the right above it.
-            PutCell(6, 0, BubbleType.I, 1);
-            PutCell(6, 1, BubbleType.I, 1);
-            PutCell(5, 2, BubbleType.L, 3);
-            PutCell(5, 3, BubbleType.I, 1);
-            PutCell(5, 4, BubbleType.I, 1);
-            PutCell(6, 3, BubbleType.Half, 0);
-            PutCell(7, 2, BubbleType.Half, 0);
-            Bubble gap = PutCell(6, 2, BubbleType.Half, 0);
+            PutCell(0, 6, BubbleType.I, 1);
+            PutCell(1, 6, BubbleType.I, 1);
+            PutCell(2, 5, BubbleType.L, 3);
+            PutCell(3, 5, BubbleType.I, 1);
+            PutCell(4, 5, BubbleType.I, 1);
+            PutCell(3, 6, BubbleType.Half, 0);
+            PutCell(2, 7, BubbleType.Half, 0);
+            Bubble gap = PutCell(2, 6, BubbleType.Half, 0);
             for (int i = 0; i < 20; i++)
             {
                 GamePage.Current.Components.Remove(gap);
@@ -54,7 +54,7 @@ namespace LightsUp.Tests
         [Fact]
         public void ATapTurnsTheCellUnderItButNotACellCarryingABug()
         {
-            StartGame("New");
+            StartGame();
             Bubble cell = CoreLogic.Bubbles[4, 2];
             int quarters = cell.RotationQuarterCount;
             Bubble bugCell = CoreLogic.Bugs[0].AttachedToCell;
@@ -71,9 +71,9 @@ namespace LightsUp.Tests
         [Fact]
         public void AWireFromLeftToRightBurnsWithItsBugAndScores()
         {
-            StartGame("New");
+            StartGame();
             List<Bubble> wire = LayWire();
-            Bug bug = PutBug(WireRow, 1);
+            Bug bug = PutBug(1, WireRow);
 
             PlayRound();
 
@@ -88,10 +88,10 @@ namespace LightsUp.Tests
         [Fact]
         public void ReachingTheGoalLevelsUp()
         {
-            StartGame("New");
+            StartGame();
             Level.Progress = Level.Goal - 100;
             LayWire();
-            PutBug(WireRow, 1);
+            PutBug(1, WireRow);
 
             PlayRound();
             Assert.Equal(GameState.LevelEnded, CoreLogic.CurrentGameState);
@@ -106,7 +106,7 @@ namespace LightsUp.Tests
         [Fact]
         public void RunningOutOfToleranceEndsTheGameWithRestartLeaderboardAndQuit()
         {
-            StartGame("New");
+            StartGame();
             EndGame();
             Assert.Equal(Level.Score, App.ClassicLocalHighScore);
 
@@ -126,7 +126,7 @@ namespace LightsUp.Tests
             Assert.Null(IsolatedStorageHelper.GetSetting("ClassicGameData"));
 
             XLiveGameManager.CurrentSession.Open();
-            StartGame("New");
+            StartGame();
             EndGame();
             // The leaderboard opens in place of the finished game: Back from it leads to the menu.
             Phone.Click(240, 480);
@@ -171,7 +171,7 @@ namespace LightsUp.Tests
         [Fact]
         public void BackPausesAndThePausePanelResumesRestartsAndQuits()
         {
-            StartGame("New");
+            StartGame();
             Bubble cell = CoreLogic.Bubbles[0, 2];
             int quarters = cell.RotationQuarterCount;
 
@@ -208,7 +208,7 @@ namespace LightsUp.Tests
         [Fact]
         public void ContinueRestoresTheSavedBoardBugsAndGifts()
         {
-            StartGame("New");
+            StartGame();
             var gift = new Gift(GamePage.Current, GiftType.Bomb, Cells().First(c => c.AttachedBug == null));
             CoreLogic.Gifts.Add(gift);
             GamePage.Current.Components.Add(gift);
@@ -229,7 +229,7 @@ namespace LightsUp.Tests
         [Fact]
         public void ATrialGameEndsAtLevelSixButAPaidOneGoesOn()
         {
-            StartGame("New");
+            StartGame();
             ReachLevelSix();
             Assert.IsType<TrialPage>(CurrentPage);
             Assert.DoesNotContain(Phone.Frame.BackStack, entry => entry.Source.OriginalString.Contains("GamePage"));
@@ -241,7 +241,7 @@ namespace LightsUp.Tests
 
             Guide.SimulateTrialMode = false;
             Restart();
-            StartGame("New");
+            StartGame();
             ReachLevelSix();
             Assert.IsType<GamePage>(CurrentPage);
             Phone.Wait(TimeSpan.FromSeconds(2));
@@ -250,13 +250,6 @@ namespace LightsUp.Tests
         }
 
         #region Helpers
-
-        private static GameLevel Level { get { return CoreLogic.CurrentGameLevel; } }
-
-        private static IEnumerable<Bubble> Cells()
-        {
-            return CoreLogic.Bubbles.Cast<Bubble>().Where(cell => cell != null);
-        }
 
         private static Bubble CellAt(Microsoft.Xna.Framework.Vector2 position)
         {
@@ -269,16 +262,6 @@ namespace LightsUp.Tests
             bool left = false, right = false;
             CoreLogic.GetConnectionTree(cell, ref tree, ref left, ref right);
             return left && right;
-        }
-
-        /// <summary>A returning player (tutorial seen) opens the board and waits for it to settle.</summary>
-        private void StartGame(string activation)
-        {
-            if (!App.ClassicGameTutorialShown)
-                App.ClassicGameTutorialShown = true;
-            Phone.Frame.Navigate(new Uri("/Pages/GamePage.xaml?GameActivationType=" + activation, UriKind.Relative));
-            Phone.Wait(TimeSpan.FromSeconds(1));
-            WaitFor(() => CoreLogic.CurrentGameState == GameState.Idle);
         }
 
         private void Pause()
@@ -296,32 +279,10 @@ namespace LightsUp.Tests
         {
             var wire = new List<Bubble>();
             for (int x = 0; x < 5; x++)
-                wire.Add(PutCell(WireRow, x, BubbleType.I, x == 2 ? 0 : 1));
-            PutCell(WireRow - 1, 2, BubbleType.Half, 2);
-            PutCell(WireRow + 1, 2, BubbleType.Half, 0);
+                wire.Add(PutCell(x, WireRow, BubbleType.I, x == 2 ? 0 : 1));
+            PutCell(2, WireRow - 1, BubbleType.Half, 2);
+            PutCell(2, WireRow + 1, BubbleType.Half, 0);
             return wire;
-        }
-
-        /// <summary>Replaces a cell the way CoreLogic restores one.</summary>
-        private static Bubble PutCell(int row, int column, BubbleType type, int quarters)
-        {
-            Bubble old = CoreLogic.Bubbles[row, column];
-            GamePage.Current.Components.Remove(old);
-            CoreLogic.RemoveBubble(old);
-            var cell = new Bubble(GamePage.Current, type, quarters) { Board_X = column, Board_Y = row };
-            CoreLogic.Bubbles[row, column] = cell;
-            GamePage.Current.Components.Add(cell);
-            cell.SetPosition(cell.WhereItShouldBe);
-            return cell;
-        }
-
-        /// <summary>Puts a small bug on a cell the way CoreLogic restores one.</summary>
-        private static Bug PutBug(int row, int column)
-        {
-            var bug = new Bug(GamePage.Current, BugType.Small, CoreLogic.Bubbles[row, column]);
-            CoreLogic.Bugs.Add(bug);
-            bug.SetPosition(bug.WhereItShouldBe);
-            return bug;
         }
 
         /// <summary>Taps the break in the wire and lets the round run to its end.</summary>
@@ -329,21 +290,8 @@ namespace LightsUp.Tests
         {
             Bubble gap = CoreLogic.Bubbles[WireRow, 2];
             Phone.Click(gap.Position.X, gap.Position.Y);
-            PlayedRound();
-        }
-
-        /// <summary>Waits for the board to leave Idle and come to rest again.</summary>
-        private void PlayedRound()
-        {
             WaitFor(() => CoreLogic.CurrentGameState != GameState.Idle);
             WaitFor(() => CoreLogic.CurrentGameState == GameState.Idle || CoreLogic.CurrentGameState == GameState.LevelEnded);
-        }
-
-        private void WaitFor(Func<bool> condition)
-        {
-            for (int i = 0; i < 200 && !condition(); i++)
-                Phone.Wait(TimeSpan.FromSeconds(0.05));
-            Assert.True(condition());
         }
 
         /// <summary>
@@ -354,7 +302,7 @@ namespace LightsUp.Tests
         {
             Level.Tolerance = 1;
             LayWire();
-            PutBug(WireRow + 1, 2);
+            PutBug(2, WireRow + 1);
             PlayRound();
             Assert.Equal(GameState.LevelEnded, CoreLogic.CurrentGameState);
             Assert.Equal(0, Level.Tolerance);
@@ -366,7 +314,7 @@ namespace LightsUp.Tests
             Level.Level = 5;
             Level.Progress = Level.Goal - 100;
             LayWire();
-            PutBug(WireRow, 1);
+            PutBug(1, WireRow);
             PlayRound();
             Assert.Equal(6, Level.Level);
         }

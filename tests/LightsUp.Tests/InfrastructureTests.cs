@@ -14,7 +14,7 @@ namespace LightsUp.Tests
     /// The game's infrastructure as the board uses it: GamePage's component collections and the
     /// settings kept between runs.
     /// </summary>
-    public class InfrastructureTests : PhoneTest
+    public class InfrastructureTests : BoardTest
     {
         public InfrastructureTests(ScreenFixture screen) : base(screen) { }
 
@@ -96,15 +96,6 @@ namespace LightsUp.Tests
         }
 
         #region Helpers
-
-        private void StartGame()
-        {
-            App.ClassicGameTutorialShown = true;
-            Phone.Frame.Navigate(new Uri("/Pages/GamePage.xaml?GameActivationType=New", UriKind.Relative));
-            for (int i = 0; i < 600 && CoreLogic.CurrentGameState != GameState.Idle; i++)
-                Phone.Step(Host.Phone.FrameTime);
-            Assert.Equal(GameState.Idle, CoreLogic.CurrentGameState);
-        }
 
         /// <summary>A plain card of the game's art, over the middle of the board.</summary>
         private static MovableGameComponent Card(string texture, int drawOrder)

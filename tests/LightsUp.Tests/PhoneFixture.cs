@@ -1,7 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.IO.IsolatedStorage;
+using System.Linq;
 using Host;
+using LightsUp.GameComponents;
+using LightsUp.GameLogics;
 using Microsoft.Xna.Framework.GamerServices;
 using OpenXLive;
 using Xunit;
@@ -83,6 +87,69 @@ namespace LightsUp.Tests
             Guide.SimulateTrialMode = true;
             if (Directory.Exists(StorageFolder))
                 Directory.Delete(StorageFolder, true);
+        }
+    }
+
+    /// <summary>
+    /// A test on the board: a game opened by a returning player (tutorials seen), laid out
+    /// through CoreLogic's own members as it restores a saved game.
+    /// </summary>
+    public abstract class BoardTest : PhoneTest
+    {
+        protected BoardTest(ScreenFixture screen) : base(screen) { }
+
+        protected static GamePage Page { get { return GamePage.Current; } }
+
+        protected static GameLevel Level { get { return CoreLogic.CurrentGameLevel; } }
+
+        protected static Bubble Cell(int x, int y) { return CoreLogic.Bubbles[y, x]; }
+
+        protected static IEnumerable<Bubble> Cells() { return CoreLogic.Bubbles.Cast<Bubble>().Where(c => c != null); }
+
+        /// <summary>Opens the board and waits for it to settle.</summary>
+        protected void StartGame(string activation = "New")
+        {
+            App.ClassicGameTutorialShown = true;
+            App.LightningTutorialShown = true;
+            Phone.Frame.Navigate(new Uri("/Pages/GamePage.xaml?GameActivationType=" + activation, UriKind.Relative));
+            Phone.Wait(TimeSpan.FromSeconds(1));
+            WaitFor(() => CoreLogic.CurrentGameState == GameState.Idle);
+        }
+
+        /// <summary>Lets the phone run until the condition holds, ten seconds at most.</summary>
+        protected void WaitFor(Func<bool> condition)
+        {
+            for (int i = 0; i < 600 && !condition(); i++)
+                Phone.Step(Phone.FrameTime);
+            Assert.True(condition(), "the board is " + CoreLogic.CurrentGameState);
+        }
+
+        /// <summary>Waits for the board to leave Idle and come to rest again.</summary>
+        protected void PlayedRound()
+        {
+            WaitFor(() => CoreLogic.CurrentGameState != GameState.Idle);
+            WaitFor(() => CoreLogic.CurrentGameState == GameState.Idle);
+        }
+
+        /// <summary>Replaces a cell the way CoreLogic restores one.</summary>
+        protected static Bubble PutCell(int x, int y, BubbleType type, int quarters)
+        {
+            Page.Components.Remove(Cell(x, y));
+            CoreLogic.RemoveBubble(Cell(x, y));
+            var cell = new Bubble(Page, type, quarters) { Board_X = x, Board_Y = y };
+            CoreLogic.Bubbles[y, x] = cell;
+            Page.Components.Add(cell);
+            cell.SetPosition(cell.WhereItShouldBe);
+            return cell;
+        }
+
+        /// <summary>Puts a bug on a cell the way CoreLogic restores one.</summary>
+        protected static Bug PutBug(int x, int y, BugType type = BugType.Small)
+        {
+            var bug = new Bug(Page, type, Cell(x, y));
+            CoreLogic.Bugs.Add(bug);
+            bug.SetPosition(bug.WhereItShouldBe);
+            return bug;
         }
     }
 }

@@ -17,7 +17,7 @@ namespace LightsUp.Tests
     /// The rules the board's jobs rest on, run through GamePage's frame loop: each test opens a
     /// game, lays out a board through CoreLogic's own members and lets the phone run.
     /// </summary>
-    public class RulesTests : PhoneTest
+    public class RulesTests : BoardTest
     {
         public RulesTests(ScreenFixture screen) : base(screen) { }
 
@@ -255,39 +255,7 @@ namespace LightsUp.Tests
 
         private const string LeaderboardKey = "YOUR_LEADERBOARD_KEY";
 
-        private static GamePage Page { get { return GamePage.Current; } }
-
-        private static GameLevel Level { get { return CoreLogic.CurrentGameLevel; } }
-
-        private static Bubble Cell(int x, int y) { return CoreLogic.Bubbles[y, x]; }
-
         private static IEnumerable<Bubble> Row(int y) { return Enumerable.Range(0, 5).Select(x => Cell(x, y)); }
-
-        private static IEnumerable<Bubble> Cells() { return CoreLogic.Bubbles.Cast<Bubble>().Where(c => c != null); }
-
-        /// <summary>A returning player (tutorials seen) opens a new game and waits for the board.</summary>
-        private void StartGame()
-        {
-            App.ClassicGameTutorialShown = true;
-            App.LightningTutorialShown = true;
-            Phone.Frame.Navigate(new Uri("/Pages/GamePage.xaml?GameActivationType=New", UriKind.Relative));
-            Phone.Wait(TimeSpan.FromSeconds(0.5));
-            WaitFor(() => CoreLogic.CurrentGameState == GameState.Idle);
-        }
-
-        private void WaitFor(Func<bool> condition)
-        {
-            for (int i = 0; i < 600 && !condition(); i++)
-                Phone.Step(Host.Phone.FrameTime);
-            Assert.True(condition(), "the board is " + CoreLogic.CurrentGameState);
-        }
-
-        /// <summary>Waits for the board to leave Idle and come to rest again.</summary>
-        private void PlayedRound()
-        {
-            WaitFor(() => CoreLogic.CurrentGameState != GameState.Idle);
-            WaitFor(() => CoreLogic.CurrentGameState == GameState.Idle);
-        }
 
         private void Tap(int x, int y)
         {
@@ -320,26 +288,11 @@ namespace LightsUp.Tests
             Level.Score = Level.Progress = CoreLogic.CurrentRoundEnemyKill = 0;
             var types = new[] { BubbleType.I, BubbleType.I, BubbleType.Half, BubbleType.T, BubbleType.T, BubbleType.Unknown };
             var quarters = new[] { 1, 0, 0, 2, 1, 0 };
+            Func<char, int> code = c => "-|.TR?".IndexOf(c);
             for (int y = 0; y < 8; y++)
                 for (int x = 0; x < 5; x++)
-                {
-                    int code = "-|.TR?".IndexOf(rows[y][x]);
-                    Page.Components.Remove(Cell(x, y));
-                    CoreLogic.RemoveBubble(Cell(x, y));
-                    var cell = new Bubble(Page, types[code], quarters[code]) { Board_X = x, Board_Y = y };
-                    CoreLogic.Bubbles[y, x] = cell;
-                    Page.Components.Add(cell);
-                    cell.SetPosition(cell.WhereItShouldBe);
-                }
+                    PutCell(x, y, types[code(rows[y][x])], quarters[code(rows[y][x])]);
             CoreLogic.UpdateBoard();
-        }
-
-        private static Bug PutBug(int x, int y, BugType type)
-        {
-            var bug = new Bug(Page, type, Cell(x, y));
-            CoreLogic.Bugs.Add(bug);
-            bug.SetPosition(bug.WhereItShouldBe);
-            return bug;
         }
 
         private static Gift PutGift(int x, int y, GiftType type)
