@@ -69,23 +69,6 @@ namespace LightsUp.Tests
         }
 
         [Fact]
-        public void AWireFromLeftToRightBurnsWithItsBugAndScores()
-        {
-            StartGame();
-            List<Bubble> wire = LayWire();
-            Bug bug = PutBug(1, WireRow);
-
-            PlayRound();
-
-            Assert.Equal(GameState.Idle, CoreLogic.CurrentGameState);
-            Assert.DoesNotContain(bug, CoreLogic.Bugs);
-            Assert.Empty(Cells().Intersect(wire));
-            Assert.Equal(40, Cells().Count());
-            Assert.True(Level.Score >= 100);
-            Assert.Equal(Level.Score, Level.Progress);
-        }
-
-        [Fact]
         public void ReachingTheGoalLevelsUp()
         {
             StartGame();

@@ -65,6 +65,7 @@ namespace LightsUp.Tests
             Assert.Equal(1, large.Life);
             Assert.DoesNotContain(small, CoreLogic.Bugs);
             Assert.Equal(100, Level.Score);
+            Assert.Equal(100, Level.Progress);
             Assert.Contains(unknown, Cells());
 
             WaitFor(() => CoreLogic.CurrentGameState == GameState.Idle);
