@@ -1,7 +1,7 @@
 // Stand-in for the OpenXLive game-center server, which is not here: scores are kept in memory for
-// as long as the program runs. Not the original. The settings below exist for tests only (the game
-// never touches them): they make the server refuse scores or answer late, so the game's
-// resubmission path can be exercised.
+// as long as the program runs. Not the original. The setting below exists for tests only (the game
+// never touches it): it makes the server refuse scores, so the game's resubmission path can be
+// exercised.
 using System.Collections.Generic;
 using System.Linq;
 using OpenXLive.Features;
@@ -11,31 +11,11 @@ namespace OpenXLive
     public static class GameCenterServer
     {
         private static readonly Dictionary<string, List<long>> _Scores = new Dictionary<string, List<long>>();
-        private static readonly List<KeyValuePair<Leaderboard, bool>> _HeldReplies = new List<KeyValuePair<Leaderboard, bool>>();
 
         /// <summary>
         /// Test hook: the server refuses scores (keeps nothing, answers failure).
         /// </summary>
         public static bool FailSubmissions { get; set; }
-
-        /// <summary>
-        /// Test hook: answers are held until ReleaseHeldReplies (the score is kept on arrival).
-        /// </summary>
-        public static bool HoldReplies { get; set; }
-
-        /// <summary>
-        /// Test hook: sends the held answers, oldest first; returns how many were sent.
-        /// </summary>
-        public static int ReleaseHeldReplies()
-        {
-            KeyValuePair<Leaderboard, bool>[] replies = _HeldReplies.ToArray();
-            _HeldReplies.Clear();
-            foreach (KeyValuePair<Leaderboard, bool> reply in replies)
-            {
-                reply.Key.RaiseSubmitScoreCompleted(reply.Value);
-            }
-            return replies.Length;
-        }
 
         /// <summary>
         /// The scores kept on a leaderboard, in the order they arrived.
@@ -49,14 +29,12 @@ namespace OpenXLive
         }
 
         /// <summary>
-        /// Test hook: forgets all scores, held answers and settings.
+        /// Test hook: forgets all scores and the setting.
         /// </summary>
         public static void Reset()
         {
             _Scores.Clear();
-            _HeldReplies.Clear();
             FailSubmissions = false;
-            HoldReplies = false;
         }
 
         /// <summary>
@@ -84,10 +62,7 @@ namespace OpenXLive
                 scores.Add(score);
             }
 
-            if (HoldReplies)
-                _HeldReplies.Add(new KeyValuePair<Leaderboard, bool>(leaderboard, success));
-            else
-                leaderboard.RaiseSubmitScoreCompleted(success);
+            leaderboard.RaiseSubmitScoreCompleted(success);
         }
     }
 }

@@ -15,9 +15,7 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Interop;
 using System.Windows.Markup;
-using System.Windows.Media;
 using System.Windows.Media.Animation;
-using System.Windows.Media.Imaging;
 using System.Xml;
 using System.Xml.Linq;
 
@@ -25,13 +23,6 @@ namespace System.Windows
 {
     public class ApplicationUnhandledExceptionEventArgs : EventArgs
     {
-        public ApplicationUnhandledExceptionEventArgs(Exception ex, bool handled)
-        {
-            ExceptionObject = ex;
-            Handled = handled;
-        }
-
-        public Exception ExceptionObject { get; set; }
         public bool Handled { get; set; }
     }
 
@@ -49,7 +40,6 @@ namespace System.Windows
 
         public UIElement RootVisual { get; set; }
         public IList ApplicationLifetimeObjects { get; } = new List<object>();
-        public ResourceDictionary Resources { get; set; } = new ResourceDictionary();
         public SilverlightHost Host { get; } = new SilverlightHost();
 
         public event EventHandler<ApplicationUnhandledExceptionEventArgs> UnhandledException;
@@ -68,7 +58,7 @@ namespace System.Windows
         /// </summary>
         public bool ReportUnhandledException(Exception ex)
         {
-            var args = new ApplicationUnhandledExceptionEventArgs(ex, false);
+            var args = new ApplicationUnhandledExceptionEventArgs();
             UnhandledException?.Invoke(this, args);
             return args.Handled;
         }
@@ -115,9 +105,6 @@ namespace System.Windows
             public Assembly Assembly;
             public string Source;
         }
-
-        /// <summary>A value that is not set (a binding or other extension not modelled here).</summary>
-        private static readonly object Skip = new object();
 
         #region Resources
 
@@ -235,19 +222,12 @@ namespace System.Windows
                     SetMember(ctx, obj, el, local, attr.Value);
             }
 
-            foreach (XNode node in el.Nodes())
+            foreach (XElement child in el.Elements())
             {
-                if (node is XElement child)
-                {
-                    if (child.Name.LocalName.Contains("."))
-                        ApplyPropertyElement(ctx, obj, child);
-                    else
-                        AddContent(ctx, obj, el, CreateElement(ctx, child), child);
-                }
-                else if (node is XText text && !string.IsNullOrWhiteSpace(text.Value))
-                {
-                    AddContent(ctx, obj, el, text.Value.Trim(), null);
-                }
+                if (child.Name.LocalName.Contains("."))
+                    ApplyPropertyElement(ctx, obj, child);
+                else
+                    AddContent(ctx, obj, el, CreateElement(ctx, child), child);
             }
         }
 
@@ -266,11 +246,7 @@ namespace System.Windows
             if (p != null)
             {
                 if (p.CanWrite && p.SetMethod.IsPublic)
-                {
-                    object v = Convert(ctx, el, value, p.PropertyType);
-                    if (v != Skip)
-                        p.SetValue(obj, v);
-                }
+                    p.SetValue(obj, Convert(ctx, el, value, p.PropertyType));
                 return;
             }
             EventInfo ev = obj.GetType().GetEvent(name, BindingFlags.Public | BindingFlags.Instance);
@@ -321,9 +297,7 @@ namespace System.Windows
             MethodInfo setter = owner.GetMethod("Set" + propName, BindingFlags.Public | BindingFlags.Static);
             if (setter == null || setter.GetParameters().Length != 2 || !setter.GetParameters()[0].ParameterType.IsInstanceOfType(obj))
                 return; // Grid.Row and the like: no layout here
-            object v = Convert(ctx, el, value, setter.GetParameters()[1].ParameterType);
-            if (v != Skip)
-                setter.Invoke(null, new[] { obj, v });
+            setter.Invoke(null, new[] { obj, Convert(ctx, el, value, setter.GetParameters()[1].ParameterType) });
         }
 
         /// <summary>&lt;Owner.Property&gt; children: added to a collection property, or the property set.</summary>
@@ -354,16 +328,11 @@ namespace System.Windows
             if (p == null)
                 return; // a property the stand-in does not have (RowDefinitions, ...): nothing of it is used
 
-            foreach (XNode node in pe.Nodes())
-            {
-                if (node is XElement child)
-                    SetOrAdd(ctx, pe, obj, p, CreateElement(ctx, child), child);
-                else if (node is XText text && !string.IsNullOrWhiteSpace(text.Value))
-                    SetOrAdd(ctx, pe, obj, p, text.Value.Trim(), null);
-            }
+            foreach (XElement child in pe.Elements())
+                SetOrAdd(ctx, pe, obj, p, CreateElement(ctx, child), child);
         }
 
-        /// <summary>A child element or text of an element: goes to the element's content property.</summary>
+        /// <summary>A child element of an element: goes to the element's content property.</summary>
         private static void AddContent(Context ctx, object obj, XElement el, object value, XElement valueElement)
         {
             PropertyInfo p = null;
@@ -374,7 +343,7 @@ namespace System.Windows
                     p = FindProperty(t, attr.Name);
             }
             if (p == null)
-                throw Error(ctx, valueElement ?? el, obj.GetType().FullName + " takes no content");
+                throw Error(ctx, valueElement, obj.GetType().FullName + " takes no content");
             SetOrAdd(ctx, el, obj, p, value, valueElement);
         }
 
@@ -382,19 +351,13 @@ namespace System.Windows
         {
             object current = p.CanRead ? p.GetValue(obj) : null;
             bool settable = p.CanWrite && p.SetMethod.IsPublic;
-            if (current is IDictionary || (current is IList && !(settable && p.PropertyType.IsInstanceOfType(value) && !(value is string))))
+            if (current is IDictionary || (current is IList && !(settable && p.PropertyType.IsInstanceOfType(value))))
             {
                 AddTo(ctx, el, current, p, value, valueElement);
                 return;
             }
             if (!settable)
-                throw Error(ctx, valueElement ?? el, "property " + p.Name + " cannot be set");
-            if (value is string s && p.PropertyType != typeof(string) && p.PropertyType != typeof(object))
-            {
-                value = Convert(ctx, el, s, p.PropertyType);
-                if (value == Skip)
-                    return;
-            }
+                throw Error(ctx, valueElement, "property " + p.Name + " cannot be set");
             p.SetValue(obj, value);
         }
 
@@ -502,62 +465,24 @@ namespace System.Windows
             }
         }
 
+        /// <summary>The attribute values the project's XAML gives: text, enums, numbers, Thickness, Duration, RepeatBehavior.</summary>
         private static object Convert(Context ctx, XElement el, string s, Type type)
         {
-            if (s.StartsWith("{}", StringComparison.Ordinal))
-            {
-                s = s.Substring(2);
-            }
-            else if (s.StartsWith("{", StringComparison.Ordinal))
-            {
-                string inner = s.Trim('{', '}').Trim();
-                if (inner == "x:Null")
-                    return null;
-                if (inner.StartsWith("StaticResource ", StringComparison.Ordinal))
-                    return FindResource(ctx, el, inner.Substring("StaticResource ".Length).Trim());
-                return Skip; // Binding and the like
-            }
-
             Type t = Nullable.GetUnderlyingType(type) ?? type;
             try
             {
-                if (t == typeof(string) || t == typeof(object)) return s;
+                if (t == typeof(string)) return s;
                 if (t.IsEnum) return Enum.Parse(t, s, true);
-                if (t == typeof(bool)) return bool.Parse(s);
-                if (t == typeof(double)) return s == "Auto" ? double.NaN : double.Parse(s, CultureInfo.InvariantCulture);
-                if (t == typeof(float)) return float.Parse(s, CultureInfo.InvariantCulture);
-                if (t == typeof(int)) return int.Parse(s, CultureInfo.InvariantCulture);
-                if (t == typeof(long)) return long.Parse(s, CultureInfo.InvariantCulture);
+                if (t == typeof(double)) return double.Parse(s, CultureInfo.InvariantCulture);
                 if (t == typeof(Thickness)) return Thickness.Parse(s);
                 if (t == typeof(Duration)) return Duration.Parse(s);
-                if (t == typeof(TimeSpan)) return TimeSpan.Parse(s, CultureInfo.InvariantCulture);
                 if (t == typeof(RepeatBehavior)) return RepeatBehavior.Parse(s);
-                if (t == typeof(Color)) return Color.Parse(s);
-                if (t.IsAssignableFrom(typeof(SolidColorBrush))) return new SolidColorBrush(Color.Parse(s));
-                if (t.IsAssignableFrom(typeof(BitmapImage))) return new BitmapImage(new Uri(s, UriKind.RelativeOrAbsolute));
-                if (t == typeof(Uri)) return new Uri(s, UriKind.RelativeOrAbsolute);
-                if (t == typeof(Point))
-                {
-                    string[] xy = s.Split(',');
-                    return new Point(double.Parse(xy[0], CultureInfo.InvariantCulture), double.Parse(xy[1], CultureInfo.InvariantCulture));
-                }
             }
             catch (Exception ex) when (ex is FormatException || ex is ArgumentException || ex is OverflowException)
             {
                 throw Error(ctx, el, "'" + s + "' is not a " + t.Name, ex);
             }
             throw Error(ctx, el, "no conversion from '" + s + "' to " + t.FullName);
-        }
-
-        private static object FindResource(Context ctx, XElement el, string key)
-        {
-            if (ctx.Root is FrameworkElement fe && fe.Resources.TryGetValue(key, out object v))
-                return v;
-            if (ctx.Names.TryGetValue(key, out v))
-                return v;
-            if (Application.Current != null && Application.Current.Resources.TryGetValue(key, out v))
-                return v;
-            throw Error(ctx, el, "no resource '" + key + "'");
         }
 
         private static XamlParseException Error(Context ctx, XElement el, string message, Exception inner = null)

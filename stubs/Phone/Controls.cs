@@ -4,7 +4,6 @@
 // their parents and children.
 
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Windows.Input;
@@ -22,10 +21,6 @@ namespace System.Windows
     }
 
     public enum Visibility { Visible, Collapsed }
-
-    public enum HorizontalAlignment { Left, Center, Right, Stretch }
-
-    public enum VerticalAlignment { Top, Center, Bottom, Stretch }
 
     public struct Thickness
     {
@@ -48,7 +43,7 @@ namespace System.Windows
         }
 
         /// <summary>
-        /// XAML forms: "24", "24,0" (left/right, top/bottom) and "l,t,r,b".
+        /// XAML forms: "24" and "24,0" (left/right, top/bottom).
         /// </summary>
         internal static Thickness Parse(string s)
         {
@@ -58,7 +53,6 @@ namespace System.Windows
             {
                 case 1: return new Thickness(v[0]);
                 case 2: return new Thickness(v[0], v[1], v[0], v[1]);
-                case 4: return new Thickness(v[0], v[1], v[2], v[3]);
                 default: throw new FormatException("Bad Thickness: " + s);
             }
         }
@@ -68,21 +62,12 @@ namespace System.Windows
 
     public class RoutedEventArgs : EventArgs
     {
-        public object OriginalSource { get; internal set; }
     }
 
     public delegate void RoutedPropertyChangedEventHandler<T>(object sender, RoutedPropertyChangedEventArgs<T> e);
 
     public class RoutedPropertyChangedEventArgs<T> : RoutedEventArgs
     {
-        public RoutedPropertyChangedEventArgs(T oldValue, T newValue)
-        {
-            OldValue = oldValue;
-            NewValue = newValue;
-        }
-
-        public T OldValue { get; private set; }
-        public T NewValue { get; private set; }
     }
 
     /// <summary>
@@ -94,7 +79,6 @@ namespace System.Windows
 
         public Visibility Visibility { get; set; }
         public double Opacity { get; set; } = 1.0;
-        public bool IsHitTestVisible { get; set; } = true;
         public Transform RenderTransform { get; set; }
 
         public event MouseButtonEventHandler MouseLeftButtonDown;
@@ -107,31 +91,27 @@ namespace System.Windows
         }
 
         /// <summary>
-        /// Host: raises MouseLeftButtonDown on this element and then on each parent until one marks
-        /// it handled, as the phone does for a finger put down on the element.
+        /// Host: raises MouseLeftButtonDown on this element and then on each parent, as the phone
+        /// does for a finger put down on the element.
         /// </summary>
-        public void RaiseMouseLeftButtonDown(Point position = default(Point))
+        public void RaiseMouseLeftButtonDown()
         {
-            Bubble(position, e => e.MouseLeftButtonDown);
+            Bubble(e => e.MouseLeftButtonDown);
         }
 
         /// <summary>Host: raises MouseLeftButtonUp, bubbling like RaiseMouseLeftButtonDown.</summary>
-        public void RaiseMouseLeftButtonUp(Point position = default(Point))
+        public void RaiseMouseLeftButtonUp()
         {
-            Bubble(position, e => e.MouseLeftButtonUp);
+            Bubble(e => e.MouseLeftButtonUp);
         }
 
-        private void Bubble(Point position, Func<UIElement, MouseButtonEventHandler> handlerOf)
+        private void Bubble(Func<UIElement, MouseButtonEventHandler> handlerOf)
         {
-            var args = new MouseButtonEventArgs(position) { OriginalSource = this };
+            var args = new MouseButtonEventArgs();
             for (DependencyObject d = this; d != null; d = (d as UIElement)?.ParentObject)
             {
                 if (d is UIElement element)
-                {
                     handlerOf(element)?.Invoke(element, args);
-                    if (args.Handled)
-                        break;
-                }
             }
         }
 
@@ -163,12 +143,9 @@ namespace System.Windows
 
         public string Name { get; set; }
         public DependencyObject Parent { get { return ParentObject; } }
-        public object Tag { get; set; }
         public double Width { get; set; } = double.NaN;
         public double Height { get; set; } = double.NaN;
         public Thickness Margin { get; set; }
-        public HorizontalAlignment HorizontalAlignment { get; set; } = HorizontalAlignment.Stretch;
-        public VerticalAlignment VerticalAlignment { get; set; } = VerticalAlignment.Stretch;
         public ResourceDictionary Resources { get; set; } = new ResourceDictionary();
 
         /// <summary>
@@ -216,7 +193,7 @@ namespace System.Windows
             var all = new List<FrameworkElement>();
             Collect(root, all);
             foreach (FrameworkElement fe in all)
-                fe.Loaded?.Invoke(fe, new RoutedEventArgs { OriginalSource = fe });
+                fe.Loaded?.Invoke(fe, new RoutedEventArgs());
         }
 
         private static void Collect(DependencyObject d, List<FrameworkElement> all)
@@ -229,9 +206,46 @@ namespace System.Windows
         }
     }
 
-    /// <summary>Resources of an element or the application, by x:Key (or x:Name).</summary>
+    /// <summary>Resources of an element, by x:Key (or x:Name).</summary>
     public class ResourceDictionary : Dictionary<object, object>
     {
+    }
+
+    /// <summary>Children of an element (a panel's, an items control's); adding sets the child's parent.</summary>
+    public class PresentationFrameworkCollection<T> : Collection<T>
+    {
+        private readonly UIElement _Owner;
+
+        internal PresentationFrameworkCollection(UIElement owner)
+        {
+            _Owner = owner;
+        }
+
+        protected override void InsertItem(int index, T item)
+        {
+            base.InsertItem(index, item);
+            _Owner.SetLogicalParent(item);
+        }
+
+        protected override void SetItem(int index, T item)
+        {
+            UIElement.ClearLogicalParent(this[index], _Owner);
+            base.SetItem(index, item);
+            _Owner.SetLogicalParent(item);
+        }
+
+        protected override void RemoveItem(int index)
+        {
+            UIElement.ClearLogicalParent(this[index], _Owner);
+            base.RemoveItem(index);
+        }
+
+        protected override void ClearItems()
+        {
+            foreach (T item in this)
+                UIElement.ClearLogicalParent(item, _Owner);
+            base.ClearItems();
+        }
     }
 }
 
@@ -258,8 +272,6 @@ namespace System.Windows.Markup
 
 namespace System.Windows.Controls
 {
-    public enum Orientation { Vertical, Horizontal }
-
     /// <summary>
     /// A control: IsEnabled reads false when the control or any control around it is disabled.
     /// </summary>
@@ -332,55 +344,21 @@ namespace System.Windows.Controls
     {
         public event RoutedEventHandler Click;
 
-        protected virtual void OnClick()
-        {
-            Click?.Invoke(this, new RoutedEventArgs { OriginalSource = this });
-        }
-
         /// <summary>Host: the finger lifted on the button. Returns false (and does nothing) when disabled.</summary>
         public bool RaiseClick()
         {
             if (!IsEnabled)
                 return false;
-            OnClick();
+            Click?.Invoke(this, new RoutedEventArgs());
             return true;
         }
     }
 
     /// <summary>Children of a panel; adding sets the child's parent.</summary>
-    public class UIElementCollection : Collection<UIElement>
+    public class UIElementCollection : PresentationFrameworkCollection<UIElement>
     {
-        private readonly UIElement _Owner;
-
-        internal UIElementCollection(UIElement owner)
+        internal UIElementCollection(UIElement owner) : base(owner)
         {
-            _Owner = owner;
-        }
-
-        protected override void InsertItem(int index, UIElement item)
-        {
-            base.InsertItem(index, item);
-            _Owner.SetLogicalParent(item);
-        }
-
-        protected override void SetItem(int index, UIElement item)
-        {
-            UIElement.ClearLogicalParent(this[index], _Owner);
-            base.SetItem(index, item);
-            _Owner.SetLogicalParent(item);
-        }
-
-        protected override void RemoveItem(int index)
-        {
-            UIElement.ClearLogicalParent(this[index], _Owner);
-            base.RemoveItem(index);
-        }
-
-        protected override void ClearItems()
-        {
-            foreach (UIElement item in this)
-                UIElement.ClearLogicalParent(item, _Owner);
-            base.ClearItems();
         }
     }
 
@@ -406,36 +384,8 @@ namespace System.Windows.Controls
 
     public class StackPanel : Panel
     {
-        public Orientation Orientation { get; set; }
     }
 
-    public class Canvas : Panel
-    {
-    }
-
-    [ContentProperty("Child")]
-    public class Border : FrameworkElement
-    {
-        private UIElement _Child;
-
-        public UIElement Child
-        {
-            get { return _Child; }
-            set
-            {
-                ClearLogicalParent(_Child, this);
-                _Child = value;
-                SetLogicalParent(value);
-            }
-        }
-
-        internal override IEnumerable<DependencyObject> LogicalChildren
-        {
-            get { if (_Child != null) yield return _Child; }
-        }
-    }
-
-    [ContentProperty("Text")]
     public class TextBlock : FrameworkElement
     {
         public string Text { get; set; } = string.Empty;
@@ -444,7 +394,6 @@ namespace System.Windows.Controls
     public class Image : FrameworkElement
     {
         public ImageSource Source { get; set; }
-        public Stretch Stretch { get; set; } = Stretch.Uniform;
     }
 
     /// <summary>A slider: Value stays within Minimum..Maximum; ValueChanged is raised when it moves.</summary>
@@ -454,8 +403,6 @@ namespace System.Windows.Controls
         {
             Maximum = 10;
         }
-
-        public Orientation Orientation { get; set; } = Orientation.Horizontal;
     }
 
     [ContentProperty("Items")]
@@ -479,47 +426,15 @@ namespace System.Windows.Controls
         }
     }
 
-    public sealed class ItemCollection : Collection<object>
+    public sealed class ItemCollection : PresentationFrameworkCollection<object>
     {
-        private readonly UIElement _Owner;
-
-        internal ItemCollection(UIElement owner)
+        internal ItemCollection(UIElement owner) : base(owner)
         {
-            _Owner = owner;
-        }
-
-        protected override void InsertItem(int index, object item)
-        {
-            base.InsertItem(index, item);
-            _Owner.SetLogicalParent(item);
-        }
-
-        protected override void RemoveItem(int index)
-        {
-            UIElement.ClearLogicalParent(this[index], _Owner);
-            base.RemoveItem(index);
-        }
-
-        protected override void ClearItems()
-        {
-            foreach (object item in this)
-                UIElement.ClearLogicalParent(item, _Owner);
-            base.ClearItems();
         }
     }
 
-    public delegate void SelectionChangedEventHandler(object sender, SelectionChangedEventArgs e);
-
     public class SelectionChangedEventArgs : RoutedEventArgs
     {
-        public SelectionChangedEventArgs(IList removedItems, IList addedItems)
-        {
-            RemovedItems = removedItems;
-            AddedItems = addedItems;
-        }
-
-        public IList RemovedItems { get; private set; }
-        public IList AddedItems { get; private set; }
     }
 }
 
@@ -559,7 +474,7 @@ namespace System.Windows.Controls.Primitives
             double old = _Value;
             _Value = Math.Min(Math.Max(value, _Minimum), _Maximum);
             if (old != _Value)
-                ValueChanged?.Invoke(this, new RoutedPropertyChangedEventArgs<double>(old, _Value) { OriginalSource = this });
+                ValueChanged?.Invoke(this, new RoutedPropertyChangedEventArgs<double>());
         }
     }
 
@@ -567,7 +482,6 @@ namespace System.Windows.Controls.Primitives
     /// A popup: its Child is shown over the page while IsOpen. Open popups are listed, in the order
     /// they opened, by OpenPopups (the topmost last).
     /// </summary>
-    [ContentProperty("Child")]
     public sealed class Popup : FrameworkElement
     {
         private static readonly List<Popup> _OpenPopups = new List<Popup>();
@@ -593,9 +507,6 @@ namespace System.Windows.Controls.Primitives
             }
         }
 
-        public double HorizontalOffset { get; set; }
-        public double VerticalOffset { get; set; }
-
         public bool IsOpen
         {
             get { return _IsOpen; }
@@ -609,18 +520,13 @@ namespace System.Windows.Controls.Primitives
                     _OpenPopups.Add(this);
                     if (_Child != null)
                         RaiseLoadedTree(_Child);
-                    Opened?.Invoke(this, EventArgs.Empty);
                 }
                 else
                 {
                     _OpenPopups.Remove(this);
-                    Closed?.Invoke(this, EventArgs.Empty);
                 }
             }
         }
-
-        public event EventHandler Opened;
-        public event EventHandler Closed;
 
         internal static void Reset()
         {

@@ -16,11 +16,6 @@ namespace System.Windows
             X = x;
             Y = y;
         }
-
-        public override string ToString()
-        {
-            return X.ToString(Globalization.CultureInfo.InvariantCulture) + "," + Y.ToString(Globalization.CultureInfo.InvariantCulture);
-        }
     }
 }
 
@@ -28,29 +23,8 @@ namespace System.Windows.Input
 {
     public delegate void MouseButtonEventHandler(object sender, MouseButtonEventArgs e);
 
-    public class MouseEventArgs : RoutedEventArgs
+    public class MouseButtonEventArgs : RoutedEventArgs
     {
-        private readonly Point _Position;
-
-        internal MouseEventArgs(Point position)
-        {
-            _Position = position;
-        }
-
-        /// <summary>Pages fill the screen from its top-left corner, so every element shares page coordinates.</summary>
-        public Point GetPosition(UIElement relativeTo)
-        {
-            return _Position;
-        }
-    }
-
-    public class MouseButtonEventArgs : MouseEventArgs
-    {
-        internal MouseButtonEventArgs(Point position) : base(position)
-        {
-        }
-
-        public bool Handled { get; set; }
     }
 
     public enum TouchAction { Down = 1, Move = 2, Up = 3 }
@@ -76,10 +50,7 @@ namespace System.Windows.Input
         internal TouchFrameEventArgs(TouchPoint primary)
         {
             _Primary = primary;
-            Timestamp = Environment.TickCount;
         }
-
-        public int Timestamp { get; private set; }
 
         /// <summary>The finger, in page coordinates (pages fill the screen, so relativeTo changes nothing).</summary>
         public TouchPoint GetPrimaryTouchPoint(UIElement relativeTo)

@@ -44,8 +44,8 @@ namespace System.IO.IsolatedStorage
             }
         }
 
-        /// <summary>Host: the folder the settings file is (to be) kept in.</summary>
-        public static string StorageFolder
+        /// <summary>The folder the settings file is (to be) kept in.</summary>
+        private static string StorageFolder
         {
             get
             {
@@ -73,9 +73,6 @@ namespace System.IO.IsolatedStorage
             _ApplicationSettings?.Save();
         }
 
-        public int Count { get { return _Values.Count; } }
-        public ICollection<string> Keys { get { return _Values.Keys; } }
-
         public object this[string key]
         {
             get { return _Values[key]; }
@@ -85,27 +82,6 @@ namespace System.IO.IsolatedStorage
         public bool Contains(string key)
         {
             return _Values.ContainsKey(key);
-        }
-
-        public void Add(string key, object value)
-        {
-            _Values.Add(key, value);
-        }
-
-        public bool Remove(string key)
-        {
-            return _Values.Remove(key);
-        }
-
-        public bool TryGetValue<T>(string key, out T value)
-        {
-            if (_Values.TryGetValue(key, out object v) && v is T t)
-            {
-                value = t;
-                return true;
-            }
-            value = default(T);
-            return false;
         }
 
         /// <summary>Writes every entry to the file (through a temporary file, so a crash leaves the old one).</summary>

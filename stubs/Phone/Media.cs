@@ -1,4 +1,4 @@
-// Stand-in for Silverlight's media and animation on Windows Phone (System.Windows.Media, .Imaging,
+// Stand-in for Silverlight's media and animation on Windows Phone (System.Windows.Media,
 // .Animation, System.Windows.Shapes, visual states): the phone is not rebuilt here; only the members
 // LightsUp and its start program use. Nothing is drawn: storyboards keep time on the host's clock and
 // raise Completed after their duration; a DoubleAnimation sets its target's property as it runs.
@@ -14,34 +14,24 @@ using System.Windows.Media.Animation;
 
 namespace System.Windows
 {
-    /// <summary>A timeline's length: a time span, Automatic (from its children) or Forever.</summary>
+    /// <summary>A timeline's length: a time span, or (unset) Automatic, from its children.</summary>
     public struct Duration
     {
         private readonly TimeSpan _TimeSpan;
-        private readonly int _Kind; // 0 Automatic, 1 TimeSpan, 2 Forever
+        private readonly bool _HasTimeSpan;
 
         public Duration(TimeSpan timeSpan)
         {
             _TimeSpan = timeSpan;
-            _Kind = 1;
+            _HasTimeSpan = true;
         }
 
-        private Duration(int kind)
-        {
-            _TimeSpan = TimeSpan.Zero;
-            _Kind = kind;
-        }
-
-        public static Duration Automatic { get { return new Duration(0); } }
-        public static Duration Forever { get { return new Duration(2); } }
-        public bool HasTimeSpan { get { return _Kind == 1; } }
+        public bool HasTimeSpan { get { return _HasTimeSpan; } }
         public TimeSpan TimeSpan { get { return _TimeSpan; } }
-        internal bool IsForever { get { return _Kind == 2; } }
 
+        /// <summary>XAML form: a time span.</summary>
         internal static Duration Parse(string s)
         {
-            if (string.Equals(s, "Automatic", StringComparison.OrdinalIgnoreCase)) return Automatic;
-            if (string.Equals(s, "Forever", StringComparison.OrdinalIgnoreCase)) return Forever;
             return new Duration(TimeSpan.Parse(s, CultureInfo.InvariantCulture));
         }
     }
@@ -62,31 +52,6 @@ namespace System.Windows.Media
         {
             return string.Format("#{0:X2}{1:X2}{2:X2}{3:X2}", A, R, G, B);
         }
-
-        /// <summary>XAML forms: "#AARRGGBB", "#RRGGBB" and a few names.</summary>
-        internal static Color Parse(string s)
-        {
-            s = s.Trim();
-            if (s.StartsWith("#"))
-            {
-                uint v = uint.Parse(s.Substring(1), NumberStyles.HexNumber, CultureInfo.InvariantCulture);
-                if (s.Length == 7) v |= 0xFF000000;
-                return FromArgb((byte)(v >> 24), (byte)(v >> 16), (byte)(v >> 8), (byte)v);
-            }
-            switch (s.ToLowerInvariant())
-            {
-                case "transparent": return FromArgb(0, 255, 255, 255);
-                case "black": return FromArgb(255, 0, 0, 0);
-                case "white": return FromArgb(255, 255, 255, 255);
-                case "red": return FromArgb(255, 255, 0, 0);
-                case "green": return FromArgb(255, 0, 128, 0);
-                case "blue": return FromArgb(255, 0, 0, 255);
-                case "yellow": return FromArgb(255, 255, 255, 0);
-                case "gray": return FromArgb(255, 128, 128, 128);
-                case "orange": return FromArgb(255, 255, 165, 0);
-                default: throw new FormatException("Unknown color: " + s);
-            }
-        }
     }
 
     public abstract class Brush : DependencyObject
@@ -95,16 +60,12 @@ namespace System.Windows.Media
 
     public sealed class SolidColorBrush : Brush
     {
-        public SolidColorBrush()
-        {
-        }
-
         public SolidColorBrush(Color color)
         {
             Color = color;
         }
 
-        public Color Color { get; set; }
+        public Color Color { get; private set; }
     }
 
     public abstract class Transform : DependencyObject
@@ -115,18 +76,11 @@ namespace System.Windows.Media
     {
         public double TranslateX { get; set; }
         public double TranslateY { get; set; }
-        public double ScaleX { get; set; } = 1.0;
-        public double ScaleY { get; set; } = 1.0;
-        public double Rotation { get; set; }
-        public double CenterX { get; set; }
-        public double CenterY { get; set; }
     }
 
     public abstract class ImageSource : DependencyObject
     {
     }
-
-    public enum Stretch { None, Fill, Uniform, UniformToFill }
 
     /// <summary>Walks the element tree (the logical children: panels, contents, popups, items).</summary>
     public static class VisualTreeHelper
@@ -208,9 +162,7 @@ namespace System.Windows
     [ContentProperty("States")]
     public sealed class VisualStateGroup : DependencyObject
     {
-        public string Name { get; set; }
         public IList States { get; } = new List<object>();
-        public IList Transitions { get; } = new List<object>();
         public VisualState CurrentState { get; private set; }
 
         internal void GoTo(VisualState state)
@@ -223,88 +175,33 @@ namespace System.Windows
         }
     }
 
-    [ContentProperty("Storyboard")]
     public sealed class VisualState : DependencyObject
     {
         public string Name { get; set; }
         public Storyboard Storyboard { get; set; }
     }
-
-    /// <summary>Kept so XAML with transitions loads; transitions take no time here.</summary>
-    public sealed class VisualTransition : DependencyObject
-    {
-        public string From { get; set; }
-        public string To { get; set; }
-        public Duration GeneratedDuration { get; set; }
-        public Storyboard Storyboard { get; set; }
-    }
-}
-
-namespace System.Windows.Media.Imaging
-{
-    public abstract class BitmapSource : ImageSource
-    {
-    }
-
-    public sealed class BitmapImage : BitmapSource
-    {
-        public BitmapImage()
-        {
-        }
-
-        public BitmapImage(Uri uriSource)
-        {
-            UriSource = uriSource;
-        }
-
-        public Uri UriSource { get; set; }
-    }
 }
 
 namespace System.Windows.Media.Animation
 {
+    /// <summary>How often a timeline runs: once (unset), or Forever.</summary>
     public struct RepeatBehavior
     {
-        private readonly double _Count;
-        private readonly TimeSpan _Duration;
-        private readonly int _Kind; // 0 count, 1 duration, 2 forever
+        private readonly bool _IsForever;
 
-        public RepeatBehavior(double count)
+        private RepeatBehavior(bool isForever)
         {
-            _Count = count;
-            _Duration = TimeSpan.Zero;
-            _Kind = 0;
+            _IsForever = isForever;
         }
 
-        public RepeatBehavior(TimeSpan duration)
-        {
-            _Count = 0;
-            _Duration = duration;
-            _Kind = 1;
-        }
+        public static RepeatBehavior Forever { get { return new RepeatBehavior(true); } }
+        internal bool IsForever { get { return _IsForever; } }
 
-        private RepeatBehavior(int kind)
-        {
-            _Count = 0;
-            _Duration = TimeSpan.Zero;
-            _Kind = kind;
-        }
-
-        public static RepeatBehavior Forever { get { return new RepeatBehavior(2); } }
-        public bool HasCount { get { return _Kind == 0; } }
-        public bool HasDuration { get { return _Kind == 1; } }
-        public double Count { get { return _Count; } }
-        public TimeSpan Duration { get { return _Duration; } }
-        internal bool IsForever { get { return _Kind == 2; } }
-
-        /// <summary>XAML forms: "Forever", "3x", a time span.</summary>
+        /// <summary>XAML form: "Forever".</summary>
         internal static RepeatBehavior Parse(string s)
         {
-            s = s.Trim();
-            if (string.Equals(s, "Forever", StringComparison.OrdinalIgnoreCase)) return Forever;
-            if (s.EndsWith("x", StringComparison.OrdinalIgnoreCase))
-                return new RepeatBehavior(double.Parse(s.Substring(0, s.Length - 1), CultureInfo.InvariantCulture));
-            return new RepeatBehavior(TimeSpan.Parse(s, CultureInfo.InvariantCulture));
+            if (string.Equals(s.Trim(), "Forever", StringComparison.OrdinalIgnoreCase)) return Forever;
+            throw new FormatException("Bad RepeatBehavior: " + s);
         }
     }
 
@@ -316,38 +213,24 @@ namespace System.Windows.Media.Animation
         /// <summary>The names of the XAML the timeline was loaded from (for TargetName).</summary>
         internal Dictionary<string, object> NameScope;
 
-        public Duration Duration { get; set; } = Duration.Automatic;
-        public TimeSpan? BeginTime { get; set; } = TimeSpan.Zero;
-        public RepeatBehavior RepeatBehavior { get; set; } = new RepeatBehavior(1.0);
-        public bool AutoReverse { get; set; }
+        public Duration Duration { get; set; }
+        public RepeatBehavior RepeatBehavior { get; set; }
 
         public event EventHandler Completed;
 
         /// <summary>Length of an Automatic duration.</summary>
         internal abstract TimeSpan? NaturalDuration { get; }
 
-        /// <summary>One pass (forward, and back when AutoReverse); null if forever.</summary>
+        /// <summary>One pass; null if forever.</summary>
         internal TimeSpan? IterationSpan
         {
-            get
-            {
-                TimeSpan? simple = Duration.HasTimeSpan ? Duration.TimeSpan : Duration.IsForever ? (TimeSpan?)null : NaturalDuration;
-                if (simple == null) return null;
-                return AutoReverse ? TimeSpan.FromTicks(simple.Value.Ticks * 2) : simple;
-            }
+            get { return Duration.HasTimeSpan ? Duration.TimeSpan : NaturalDuration; }
         }
 
         /// <summary>All the passes; null if forever.</summary>
         internal TimeSpan? ActiveSpan
         {
-            get
-            {
-                if (RepeatBehavior.IsForever) return null;
-                if (RepeatBehavior.HasDuration) return RepeatBehavior.Duration;
-                TimeSpan? iteration = IterationSpan;
-                if (iteration == null) return null;
-                return TimeSpan.FromTicks((long)(iteration.Value.Ticks * RepeatBehavior.Count));
-            }
+            get { return RepeatBehavior.IsForever ? null : IterationSpan; }
         }
 
         internal void RaiseCompleted()
@@ -395,8 +278,7 @@ namespace System.Windows.Media.Animation
                 {
                     TimeSpan? active = child.ActiveSpan;
                     if (active == null) return null;
-                    TimeSpan end = (child.BeginTime ?? TimeSpan.Zero) + active.Value;
-                    if (end > longest) longest = end;
+                    if (active.Value > longest) longest = active.Value;
                 }
                 return longest;
             }
@@ -471,12 +353,6 @@ namespace System.Windows.Media.Animation
             }
         }
 
-        /// <summary>Host: the storyboards now running.</summary>
-        public static int RunningCount
-        {
-            get { return _Running.Count; }
-        }
-
         internal static void Reset()
         {
             foreach (Storyboard sb in _Running)
@@ -486,8 +362,8 @@ namespace System.Windows.Media.Animation
     }
 
     /// <summary>
-    /// An animation of a double property of the element named by Storyboard.TargetName: from From (or
-    /// the value at Begin) to To, in a straight line over its Duration, holding To at the end.
+    /// An animation of a double property of the element named by Storyboard.TargetName: from the value
+    /// at Begin to To, in a straight line over its Duration, holding To at the end.
     /// </summary>
     public sealed class DoubleAnimation : Timeline
     {
@@ -495,9 +371,7 @@ namespace System.Windows.Media.Animation
         private Reflection.PropertyInfo _Property;
         private double _Start;
 
-        public double? From { get; set; }
         public double? To { get; set; }
-        public double? By { get; set; }
 
         /// <summary>The storyboard begins: finds the target and its property (a plain name, "Opacity") and the start value.</summary>
         internal void Start()
@@ -509,17 +383,16 @@ namespace System.Windows.Media.Animation
             if (_Property == null || _Property.PropertyType != typeof(double))
                 _Property = null;
             else
-                _Start = From ?? (double)_Property.GetValue(_Target);
+                _Start = (double)_Property.GetValue(_Target);
         }
 
         /// <summary>Sets the value due at this time into the storyboard.</summary>
         internal void Apply(TimeSpan time)
         {
-            TimeSpan local = time - (BeginTime ?? TimeSpan.Zero);
-            if (_Property == null || local < TimeSpan.Zero)
+            if (_Property == null)
                 return;
             TimeSpan span = IterationSpan ?? TimeSpan.Zero;
-            double progress = span <= TimeSpan.Zero ? 1 : Math.Min(1, local.Ticks / (double)span.Ticks);
+            double progress = span <= TimeSpan.Zero ? 1 : Math.Min(1, time.Ticks / (double)span.Ticks);
             double to = To ?? _Start;
             _Property.SetValue(_Target, _Start + (to - _Start) * progress);
         }
@@ -537,14 +410,9 @@ namespace System.Windows.Shapes
     public abstract class Shape : FrameworkElement
     {
         public Media.Brush Fill { get; set; }
-        public Media.Brush Stroke { get; set; }
     }
 
     public sealed class Ellipse : Shape
-    {
-    }
-
-    public sealed class Rectangle : Shape
     {
     }
 }

@@ -6,64 +6,37 @@
 // shown again by GoBack, as on the phone.
 
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Markup;
 using System.Windows.Navigation;
 using Microsoft.Phone.Shell;
 
 namespace System.Windows.Navigation
 {
-    public enum NavigationMode { New, Back, Forward, Refresh, Reset }
-
     public delegate void NavigatedEventHandler(object sender, NavigationEventArgs e);
     public delegate void NavigationFailedEventHandler(object sender, NavigationFailedEventArgs e);
 
     public class NavigationEventArgs : EventArgs
     {
-        internal NavigationEventArgs(object content, Uri uri, NavigationMode mode)
+        internal NavigationEventArgs(object content)
         {
             Content = content;
-            Uri = uri;
-            NavigationMode = mode;
         }
 
         /// <summary>The page navigated to (null when the application is left).</summary>
         public object Content { get; private set; }
-        public Uri Uri { get; private set; }
-        public NavigationMode NavigationMode { get; private set; }
     }
 
     public class NavigatingCancelEventArgs : CancelEventArgs
     {
-        internal NavigatingCancelEventArgs(Uri uri, NavigationMode mode, bool isCancelable)
-        {
-            Uri = uri;
-            NavigationMode = mode;
-            IsCancelable = isCancelable;
-        }
-
-        public Uri Uri { get; private set; }
-        public NavigationMode NavigationMode { get; private set; }
-        public bool IsCancelable { get; private set; }
     }
 
     public class NavigationFailedEventArgs : EventArgs
     {
-        internal NavigationFailedEventArgs(Uri uri, Exception exception)
-        {
-            Uri = uri;
-            Exception = exception;
-        }
-
-        public Uri Uri { get; private set; }
-        public Exception Exception { get; private set; }
-        public bool Handled { get; set; }
     }
 
     public sealed class NavigationContext
@@ -101,9 +74,6 @@ namespace System.Windows.Navigation
 
         /// <summary>The URI of the page shown (as given to Navigate).</summary>
         public Uri Source { get { return _Frame.Source; } }
-        public Uri CurrentSource { get { return _Frame.Source; } }
-        public bool CanGoBack { get { return _Frame.CanGoBack; } }
-        public IEnumerable<JournalEntry> BackStack { get { return _Frame.BackStack; } }
 
         public bool Navigate(Uri source)
         {
@@ -163,7 +133,6 @@ namespace Microsoft.Phone.Controls
     /// </summary>
     public class PhoneApplicationFrame : ContentControl
     {
-        private static readonly Uri ExternalUri = new Uri("app://external/");
         private readonly List<JournalEntry> _BackStack = new List<JournalEntry>();
         private readonly Queue<Action> _Pending = new Queue<Action>();
         private readonly NavigationService _Service;
@@ -179,7 +148,6 @@ namespace Microsoft.Phone.Controls
 
         /// <summary>The URI of the page shown, as given to Navigate.</summary>
         public Uri Source { get; private set; }
-        public bool CanGoBack { get { return _BackStack.Count > 0; } }
 
         /// <summary>Most recent first, as on the phone.</summary>
         public IEnumerable<JournalEntry> BackStack
@@ -249,8 +217,8 @@ namespace Microsoft.Phone.Controls
             IsClosed = true;
             if (Content is Page page)
             {
-                page.CallNavigatingFrom(new NavigatingCancelEventArgs(ExternalUri, NavigationMode.Back, false));
-                page.CallNavigatedFrom(new NavigationEventArgs(null, ExternalUri, NavigationMode.Back));
+                page.CallNavigatingFrom(new NavigatingCancelEventArgs());
+                page.CallNavigatedFrom(new NavigationEventArgs(null));
             }
             if (PhoneApplicationService.Current != null)
                 PhoneApplicationService.Current.RaiseClosing();
@@ -287,14 +255,14 @@ namespace Microsoft.Phone.Controls
             }
             catch (Exception ex)
             {
-                Fail(uri, ex);
+                Fail(ex);
                 return;
             }
 
             Page old = Content as Page;
             if (old != null)
             {
-                var cancel = new NavigatingCancelEventArgs(uri, NavigationMode.New, true);
+                var cancel = new NavigatingCancelEventArgs();
                 old.CallNavigatingFrom(cancel);
                 if (cancel.Cancel)
                     return;
@@ -307,7 +275,7 @@ namespace Microsoft.Phone.Controls
             }
             catch (TargetInvocationException ex)
             {
-                Fail(uri, ex.InnerException);
+                Fail(ex.InnerException);
                 return;
             }
             page.NavigationService = _Service;
@@ -315,7 +283,7 @@ namespace Microsoft.Phone.Controls
 
             if (old != null)
                 _BackStack.Add(new JournalEntry(Source, old));
-            Show(old, page, uri, NavigationMode.New);
+            Show(old, page, uri);
         }
 
         private void DoGoBack()
@@ -326,33 +294,31 @@ namespace Microsoft.Phone.Controls
             Page old = Content as Page;
             if (old != null)
             {
-                var cancel = new NavigatingCancelEventArgs(entry.Source, NavigationMode.Back, true);
+                var cancel = new NavigatingCancelEventArgs();
                 old.CallNavigatingFrom(cancel);
                 if (cancel.Cancel)
                     return;
             }
             _BackStack.Remove(entry);
-            Show(old, entry.Page, entry.Source, NavigationMode.Back);
+            Show(old, entry.Page, entry.Source);
         }
 
-        private void Show(Page old, Page page, Uri uri, NavigationMode mode)
+        private void Show(Page old, Page page, Uri uri)
         {
             Source = uri;
             Content = page;
-            var args = new NavigationEventArgs(page, uri, mode);
+            var args = new NavigationEventArgs(page);
             old?.CallNavigatedFrom(args);
             Navigated?.Invoke(this, args);
-            page.CallNavigatedTo(new NavigationEventArgs(page, uri, mode));
+            page.CallNavigatedTo(new NavigationEventArgs(page));
             // As on the phone, Loaded is raised each time the page is put in the frame.
             RaiseLoadedTree(page);
         }
 
-        private void Fail(Uri uri, Exception ex)
+        private void Fail(Exception ex)
         {
-            var args = new NavigationFailedEventArgs(uri, ex);
-            NavigationFailed?.Invoke(this, args);
-            if (!args.Handled)
-                ExceptionDispatchInfo.Capture(ex).Throw();
+            NavigationFailed?.Invoke(this, new NavigationFailedEventArgs());
+            ExceptionDispatchInfo.Capture(ex).Throw();
         }
 
         private static IDictionary<string, string> ParseQuery(Uri uri)
@@ -376,12 +342,9 @@ namespace Microsoft.Phone.Controls
     }
 
     /// <summary>A panorama: one item shown at a time (SelectedIndex); the host sets SelectedIndex for a swipe.</summary>
-    [ContentProperty("Items")]
     public class Panorama : ItemsControl
     {
         private int _SelectedIndex;
-
-        public object Title { get; set; }
 
         public int SelectedIndex
         {
@@ -390,13 +353,10 @@ namespace Microsoft.Phone.Controls
             {
                 if (value < 0 || value >= Items.Count)
                     throw new ArgumentOutOfRangeException("value");
-                int old = SelectedIndex;
-                if (old == value)
+                if (SelectedIndex == value)
                     return;
                 _SelectedIndex = value;
-                SelectionChanged?.Invoke(this, new SelectionChangedEventArgs(
-                    old >= 0 ? new List<object> { Items[old] } : new List<object>(),
-                    new List<object> { Items[value] }) { OriginalSource = this });
+                SelectionChanged?.Invoke(this, new SelectionChangedEventArgs());
             }
         }
 
@@ -410,6 +370,5 @@ namespace Microsoft.Phone.Controls
 
     public class PanoramaItem : ContentControl
     {
-        public object Header { get; set; }
     }
 }

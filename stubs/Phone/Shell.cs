@@ -16,12 +16,6 @@ namespace Microsoft.Phone.Shell
 
     public class ActivatedEventArgs : EventArgs
     {
-        internal ActivatedEventArgs(bool preserved)
-        {
-            IsApplicationInstancePreserved = preserved;
-        }
-
-        public bool IsApplicationInstancePreserved { get; private set; }
     }
 
     public class DeactivatedEventArgs : EventArgs
@@ -43,7 +37,6 @@ namespace Microsoft.Phone.Shell
         public static PhoneApplicationService Current { get; private set; }
 
         public IdleDetectionMode UserIdleDetectionMode { get; set; }
-        public IdleDetectionMode ApplicationIdleDetectionMode { get; set; }
 
         public event EventHandler<LaunchingEventArgs> Launching;
         public event EventHandler<ActivatedEventArgs> Activated;
@@ -54,19 +47,6 @@ namespace Microsoft.Phone.Shell
         public void RaiseLaunching()
         {
             Launching?.Invoke(this, new LaunchingEventArgs());
-        }
-
-        /// <summary>Host: the application came back to the foreground.</summary>
-        public void RaiseActivated()
-        {
-            Activated?.Invoke(this, new ActivatedEventArgs(true));
-        }
-
-        /// <summary>Host: the application went to the background; the settings are saved, as on the phone.</summary>
-        public void RaiseDeactivated()
-        {
-            Deactivated?.Invoke(this, new DeactivatedEventArgs());
-            IsolatedStorageSettings.SaveIfLoaded();
         }
 
         /// <summary>Host: the application is closing; the settings are saved, as on the phone.</summary>
@@ -83,8 +63,6 @@ namespace Microsoft.Phone.Tasks
     public sealed class EmailComposeTask
     {
         public string To { get; set; }
-        public string Subject { get; set; }
-        public string Body { get; set; }
 
         public void Show()
         {

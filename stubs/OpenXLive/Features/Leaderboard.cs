@@ -22,8 +22,7 @@ namespace OpenXLive.Features
         }
 
         /// <summary>
-        /// Raised when the server has answered a SubmitScore: at once, inside the SubmitScore call,
-        /// unless GameCenterServer.HoldReplies keeps the answer back.
+        /// Raised when the server has answered a SubmitScore: at once, inside the SubmitScore call.
         /// </summary>
         public event AsyncEventHandler SubmitScoreCompleted;
 
