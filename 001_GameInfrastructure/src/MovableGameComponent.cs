@@ -631,10 +631,11 @@ namespace GameInfrastructure
                 else
                 {
                     DelayTime = DelayDuration = TimeSpan.Zero;
+                    // The wait ends before the action runs, so the action may schedule another.
                     // A null action only ends the wait.
+                    DelayExecutionAwaiting = false;
                     if (DelayAction != null)
                         DelayAction(this);
-                    DelayExecutionAwaiting = false;
                 }
             }
         }

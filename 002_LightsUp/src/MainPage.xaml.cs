@@ -54,6 +54,7 @@ namespace LightsUp
                 // The bark sound is loaded once per page instance from the title container.
                 var stream = XNAC.TitleContainer.OpenStream(MonsterBarkSoundPath);
                 var effect = XNAA.SoundEffect.FromStream(stream);
+                stream.Dispose();
 
                 SEI_MonsterBark = effect.CreateInstance();
             }

@@ -54,8 +54,8 @@ namespace LightsUp
 
         private int _PageCount = 0;
         /// <summary>
-        /// Any change clears and rebuilds every dot. Each dot takes 36 px: 20 px plus an 8 px
-        /// margin on each side.
+        /// Any change clears and rebuilds every dot, none selected. Each dot takes 36 px: 20 px
+        /// plus an 8 px margin on each side.
         /// </summary>
         private int PageCount
         {
@@ -70,6 +70,7 @@ namespace LightsUp
                     _PageCount = value;
 
                     dotsPanel.Children.Clear();
+                    _SelectedIndex = -1;
                     for (int i = 0; i < _PageCount; i++)
                     {
                         Ellipse dot = new Ellipse

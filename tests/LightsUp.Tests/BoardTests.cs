@@ -33,14 +33,22 @@ namespace LightsUp.Tests
             Assert.Equal(new[] { 1L, 3L, 0L, 0L }, new[] { (long)Level.Level, Level.Tolerance, Level.Score, Level.Progress });
 
             // A refill never draws a cell that links the borders by itself: the gap at row 6,
-            // column 2 has a wire from the left border on its left and one from the right above it.
+            // column 2 has wires from the left border on its left and below, from the right one
+            // above and on its right. With no more I or Half to draw (the board holds their
+            // share), only an L turned to two wires of one border fits: the redraw tries each
+            // turn of each type.
+            for (int i = 0; i < 27; i++)
+                PutCell(i % 5, i / 5, i < 25 ? BubbleType.I : BubbleType.Half, 0);
             PutCell(0, 6, BubbleType.I, 1);
             PutCell(1, 6, BubbleType.I, 1);
             PutCell(2, 5, BubbleType.L, 3);
             PutCell(3, 5, BubbleType.I, 1);
             PutCell(4, 5, BubbleType.I, 1);
-            PutCell(3, 6, BubbleType.Half, 0);
-            PutCell(2, 7, BubbleType.Half, 0);
+            PutCell(3, 6, BubbleType.I, 1);
+            PutCell(4, 6, BubbleType.I, 1);
+            PutCell(0, 7, BubbleType.I, 1);
+            PutCell(1, 7, BubbleType.I, 1);
+            PutCell(2, 7, BubbleType.L, 1);
             Bubble gap = PutCell(2, 6, BubbleType.Half, 0);
             for (int i = 0; i < 20; i++)
             {
@@ -104,8 +112,10 @@ namespace LightsUp.Tests
             Assert.Equal(new[] { 1L, 3L, 0L }, new[] { (long)Level.Level, Level.Tolerance, Level.Score });
 
             EndGame();
+            List<object> left = Leaving();
             Phone.Run("back");
             Assert.IsType<MainPage>(CurrentPage);
+            Assert.Contains(left, c => c is GameOverPanel);
             Assert.Null(IsolatedStorageHelper.GetSetting("ClassicGameData"));
 
             XLiveGameManager.CurrentSession.Open();
@@ -171,6 +181,11 @@ namespace LightsUp.Tests
             Phone.Wait(TimeSpan.FromSeconds(1));
             Assert.False(CoreLogic.GamePaused);
 
+            // A restart while cells are still falling starts the new game's own rounds.
+            LayWire();
+            Bubble gap = CoreLogic.Bubbles[WireRow, 2];
+            Phone.Click(gap.Position.X, gap.Position.Y);
+            WaitFor(() => CoreLogic.CurrentGameState == GameState.Dropping);
             Pause();
             Level.Score = 700;
             Phone.Click(240, 600);
@@ -183,8 +198,10 @@ namespace LightsUp.Tests
             Assert.Equal(700, App.ClassicLocalHighScore);
 
             Pause();
+            List<object> left = Leaving();
             Phone.Click(240, 720);
             Assert.IsType<MainPage>(CurrentPage);
+            Assert.Contains(left, c => c is PausePanel);
             Assert.Same(Level, IsolatedStorageHelper.GetSetting("ClassicGameData"));
         }
 
@@ -245,6 +262,14 @@ namespace LightsUp.Tests
             bool left = false, right = false;
             CoreLogic.GetConnectionTree(cell, ref tree, ref left, ref right);
             return left && right;
+        }
+
+        /// <summary>What leaves the board's panels layer from now on.</summary>
+        private static List<object> Leaving()
+        {
+            var left = new List<object>();
+            Page.NonStopComponentsPost.ComponentRemoved += (s, e) => left.Add(e.GameComponent);
+            return left;
         }
 
         private void Pause()

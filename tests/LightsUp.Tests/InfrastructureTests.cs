@@ -55,12 +55,13 @@ namespace LightsUp.Tests
                 log.Add("late");
                 post.Clear();
                 post.Add(second);
-                second.DelayExecute(TimeSpan.Zero, y => log.Add("second again"));
+                // A delayed action may schedule the component's next one.
+                second.DelayExecute(TimeSpan.Zero, y => { log.Add("second again"); second.DelayExecute(TimeSpan.Zero, z => log.Add("second last")); });
                 first.DelayExecute(TimeSpan.Zero, y => log.Add("first again"));
             });
 
             Phone.Wait(TimeSpan.FromSeconds(0.2));
-            Assert.Equal(new[] { "first", "second", "late", "second again" }, log);
+            Assert.Equal(new[] { "first", "second", "late", "second again", "second last" }, log);
         }
 
         [Fact]

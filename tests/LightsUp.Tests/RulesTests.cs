@@ -1,12 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using GameInfrastructure;
 using GartatiaElectricEffect;
 using GartatiaTools;
 using LightsUp.GameComponents;
 using LightsUp.GameLogics;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input.Touch;
 using OpenXLive;
 using Xunit;
@@ -150,10 +152,14 @@ namespace LightsUp.Tests
         public void ABombBurnsItsRowAndColumnWhileItsExplosionShows()
         {
             StartGame();
+            Texture2D fog = Page.ContentManager.Load<Texture2D>("UnknownForeground");
+            int fogs = 0;
+            Page.Components.ComponentAdded += (s, e) => { if ((e.GameComponent as MovableGameComponent)?.BaseTexture == fog) fogs++; };
+            Page.Components.ComponentRemoved += (s, e) => { if ((e.GameComponent as MovableGameComponent)?.BaseTexture == fog) fogs--; };
             SetBoard("--|--",
                      ".....",
                      ".....",
-                     ".....",
+                     "....?",
                      ".....",
                      ".....",
                      ".....",
@@ -176,8 +182,33 @@ namespace LightsUp.Tests
             Assert.Empty(blasted.Intersect(Cells()));
             Assert.Equal(new[] { aside }, new[] { walker, inRow, inColumn, aside }.Intersect(CoreLogic.Bugs));
             Assert.Equal(new[] { "shown at " + new Vector2(240, 420), "gone" }, explosions);
-            // Kills by a bomb are no combination: no gift comes.
+            // Kills by a bomb are no combination: no gift comes. A blasted Unknown cell takes its
+            // fog with it.
             Assert.Empty(CoreLogic.Gifts);
+            Assert.Equal(0, fogs);
+        }
+
+        [Fact]
+        public void ABugStepsOnlyOntoACellWithoutABug()
+        {
+            StartGame();
+            SetBoard("--R--",
+                     ".....",
+                     ".....",
+                     ".....",
+                     ".....",
+                     ".....",
+                     ".....",
+                     ".....");
+            Bug medium = PutBug(0, 2, BugType.Medium), small = PutBug(1, 2, BugType.Small);
+
+            // Columns are walked from the left: the medium bug steps down and aside first, onto
+            // the cell the small one would step to, so the small one waits.
+            Tap(2, 0);
+            PlayedRound();
+            Assert.Same(Cell(1, 3), medium.AttachedToCell);
+            Assert.Same(medium, Cell(1, 3).AttachedBug);
+            Assert.Same(Cell(1, 2), small.AttachedToCell);
         }
 
         [Fact]

@@ -260,10 +260,12 @@ namespace LightsUp.GameComponents
         }
 
         /// <summary>
-        /// Unlinks the bug and gift first so they no longer point at a disposed cell.
+        /// Unlinks the bug and gift first so they no longer point at a disposed cell. The fog of
+        /// an Unknown cell goes with it.
         /// </summary>
         public void Destroy()
         {
+            GamePage.Components.Remove(UnkownForeground);
             if (AttachedBug != null)
             {
                 AttachedBug.AttachedToCell = null;

@@ -110,8 +110,8 @@ namespace LightsUp.GameComponents
             NewScore = GameLogics.CoreLogic.CurrentGameLevel.Score;
             HighScore = App.ClassicLocalHighScore;
 
-            // The panel removes itself from this list only in the fade-out callback of
-            // ContinueHiding.
+            // The panel removes itself from this list in the fade-out callback of ContinueHiding,
+            // or at once in HideImmediately.
             this.GamePage.NonStopComponentsPost.Add(this);
             this.SetPosition((float)GamePage.ScreenWidth / 2, (float)GamePage.ScreenHeight / 2);
             this.Fade(0, 255, Global.PausePanelMovementDuration, false);
@@ -225,12 +225,13 @@ namespace LightsUp.GameComponents
         }
 
         /// <summary>
-        /// Removes the buttons at once, with no animation and no clap, and never runs an onHide
-        /// callback.
+        /// Removes the panel and its buttons at once, with no animation and no clap, and never
+        /// runs an onHide callback.
         /// </summary>
         public void HideImmediately()
         {
             GestureHelper.DumpGestures();
+            this.GamePage.NonStopComponentsPost.Remove(this);
 
             LeaderboardButton.StopListening();
             this.GamePage.NonStopComponentsPost.Remove(LeaderboardButton);

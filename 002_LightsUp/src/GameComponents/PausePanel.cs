@@ -157,12 +157,13 @@ namespace LightsUp.GameComponents
         }
 
         /// <summary>
-        /// No animation, and onHide is not called. Only the buttons are removed from
+        /// No animation, and onHide is not called. The panel and its buttons are removed from
         /// NonStopComponentsPost.
         /// </summary>
         public void HideImmediately()
         {
             GestureHelper.DumpGestures();
+            this.GamePage.NonStopComponentsPost.Remove(this);
             this.ResumeButton.StopListening();
             this.GamePage.NonStopComponentsPost.Remove(this.ResumeButton);
             this.RestartButton.StopListening();

@@ -48,7 +48,7 @@ namespace LightsUp.GameComponents
             ScrollNumber lastNumber = null;
             for (int i = 0; i < NumberCount; i++)
             {
-                lastNumber = new ScrollNumber(i * NumberWidth + PositionX, PositionX, lastNumber);
+                lastNumber = new ScrollNumber(i * NumberWidth + PositionX, PositionY, lastNumber);
                 ScrollNumbers.Add(lastNumber);
             }
             LastNumber = lastNumber;
@@ -63,6 +63,7 @@ namespace LightsUp.GameComponents
                 SetSpeed();
                 LastNumber.AddOne();
                 QueuedNumber--;
+                _Score++;
             }
             foreach (var item in ScrollNumbers)
             {

@@ -590,16 +590,20 @@ namespace LightsUp.GameComponents
             }
             else
             {
-                // Other types step one row, and from row 7 they escape.
+                // Other types step one row unless a bug holds the cell below, and from row 7 they
+                // escape.
                 if (Board_Y < 7)
                 {
-                    AttachedToCell = CoreLogic.Bubbles[Board_Y + 1, Board_X];
-
-                    // Bug knows its attached cell already.
-                    base.MoveTo(WhereItShouldBe, Global.BUG_MOVING_DURATION, sender =>
+                    if (CoreLogic.Bubbles[Board_Y + 1, Board_X].AttachedBug == null)
                     {
-                        CheckGiftCollision();
-                    });
+                        AttachedToCell = CoreLogic.Bubbles[Board_Y + 1, Board_X];
+
+                        // Bug knows its attached cell already.
+                        base.MoveTo(WhereItShouldBe, Global.BUG_MOVING_DURATION, sender =>
+                        {
+                            CheckGiftCollision();
+                        });
+                    }
 
                     if (BugType == BugType.Medium)
                     {

@@ -390,27 +390,28 @@ namespace LightsUp.GameLogics
             }
             else
             {
-                // Four rotations (0 to 3) per type and six types in the pool bound this search.
-                // Once both lists are full, the denied bubble itself comes back as the stop
-                // signal.
+                // Four rotations (0 to 3) per type and the types in the pool bound this search.
+                // Each denial is recorded before the next candidate is drawn. Once every type in
+                // the pool is denied, the denied bubble itself comes back as the stop signal.
+                deniedRotations.Add(deniedBubble.RotationQuarterCount);
                 if (deniedRotations.Count == 4) // All rotation has been verified for the bubble type
                 {
-                    if (deniedTypes.Count == 6) // All bubble types have been tried.
+                    deniedTypes.Add(deniedBubble.BubbleType);
+                    if (deniedTypes.Count >= BubbleTypePool.Count) // All bubble types have been tried.
                         return deniedBubble;
 
                     bubbleType = GetBubbleType();
                     while (deniedTypes.Contains(bubbleType))
                         bubbleType = GetBubbleType();
-                    deniedTypes.Add(deniedBubble.BubbleType);
                     deniedRotations.Clear();
                     rotation = GetRotation();
                 }
                 else
                 {
+                    bubbleType = deniedBubble.BubbleType;
                     rotation = GetRotation();
                     while (deniedRotations.Contains(rotation))
                         rotation = GetRotation();
-                    deniedRotations.Add(deniedBubble.RotationQuarterCount);
                 }
             }
 

@@ -178,7 +178,8 @@ namespace LightsUp
             // Stops the phone from locking the screen during play. This is restored on leaving the
             // page.
             PhoneApplicationService.Current.UserIdleDetectionMode = IdleDetectionMode.Disabled;
-            this._SpriteBatch = new SpriteBatch(SharedGraphicsDeviceManager.Current.GraphicsDevice);
+            if (this._SpriteBatch == null)
+                this._SpriteBatch = new SpriteBatch(SharedGraphicsDeviceManager.Current.GraphicsDevice);
 
             // Content is loaded once per page instance. Returning to the page keeps the existing
             // board.
@@ -261,6 +262,9 @@ namespace LightsUp
             this.Components.Clear();
             this.NonStopComponentsPre.Clear();
             this.NonStopComponentsPost.Clear();
+            this.DroppingBubbles.Clear();
+            this.RemovableBubbles.Clear();
+            this.MovingBugs.Clear();
 
             this.Components.Initialize();
             this.NonStopComponentsPre.Initialize();
@@ -1196,7 +1200,8 @@ namespace LightsUp
         void LoadAudio()
         {
             BackgroundMusic = ContentManager.Load<Song>("Audio/MonsterCrisis");
-            // Loads Burning1 through Burning7, giving seven burn clips.
+            // Loads Burning1 through Burning7, giving seven burn clips; a reload replaces them.
+            SEI_Burn_List.Clear();
             for (int j = 1; j < 8; j++)
             {
                 var se = ContentManager.Load<SoundEffect>("Audio/Burning" + j);

@@ -33,6 +33,7 @@ namespace LightsUp
 
             Stream stream = TitleContainer.OpenStream(_FeedbackSamplePath);
             SoundEffect SE_Feedback = SoundEffect.FromStream(stream);
+            stream.Dispose();
             // One instance is reused for every preview, so repeated releases restart the sample
             // instead of layering copies.
             SEI_Feedback = SE_Feedback.CreateInstance();
