@@ -1,5 +1,5 @@
 #!/usr/bin/env python3
-"""Rebuilds the blank placeholders in this folder (002_LightsUp/Content): the game's art, fonts and
+"""Rebuilds the blank placeholders in this folder (LightsUp/Content): the game's art, fonts and
 audio are missing, so every asset it loads is a plain opaque PNG, a DejaVu Sans font or silence.
 
 Needs python3, fonts-dejavu-core (Debian) and two versions of the dotnet tool dotnet-mgcb:
