@@ -507,10 +507,10 @@ namespace GameInfrastructure
         /// take about 1.2 s and end with every channel at 0. A count of 0 or less calls back at
         /// once.
         /// </summary>
-        public void Blink(int count, TimeSpan inerval, Action<object> completed = null)
+        public void Blink(int count, TimeSpan interval, Action<object> completed = null)
         {
             this.BlinkCount = count;
-            this.BlinkInterval = inerval;
+            this.BlinkInterval = interval;
             this.BlinkCompleted = completed;
             DoBlink();
         }

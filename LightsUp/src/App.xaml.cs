@@ -359,13 +359,13 @@ namespace LightsUp
         private void CheckHighScoreSubmission()
         {
             // Upload local high score to keep server in sync
-            long lastSumbittedHighScore = 0;
+            long lastSubmittedHighScore = 0;
             if (IsolatedStorageSettings.ApplicationSettings.Contains("ClassicLastSubmittedHighScore"))
             {
                 // A missing record counts as 0, so any nonzero local high score gets sent.
-                lastSumbittedHighScore = (long)IsolatedStorageSettings.ApplicationSettings["ClassicLastSubmittedHighScore"];
+                lastSubmittedHighScore = (long)IsolatedStorageSettings.ApplicationSettings["ClassicLastSubmittedHighScore"];
             }
-            if (lastSumbittedHighScore != ClassicLocalHighScore)
+            if (lastSubmittedHighScore != ClassicLocalHighScore)
             {
                 SubmitLeaderboard(ClassicLocalHighScore);
             }

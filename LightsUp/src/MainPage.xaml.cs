@@ -185,16 +185,16 @@ namespace LightsUp
 				HideMenu(false);
 				// The container is built once and reused, so its closing handlers are attached
 				// only once.
-				if (_ClassicPopupCotainer == null)
+				if (_ClassicPopupContainer == null)
 				{
-					_ClassicPopupCotainer = new C.PopupCotainer(this);
-					_ClassicPopupCotainer.OnClosing += Popup_Closing;
-					_ClassicPopupCotainer.OnClosed += Popup_Closed;
+					_ClassicPopupContainer = new C.PopupContainer(this);
+					_ClassicPopupContainer.OnClosing += Popup_Closing;
+					_ClassicPopupContainer.OnClosed += Popup_Closed;
 				}
 				// The previous answer is cleared so a stale choice is not acted on when this popup
 				// closes.
 				_ContinueOrNew.ResetDialogResult();
-    			_ClassicPopupCotainer.Show(_ContinueOrNew);
+    			_ClassicPopupContainer.Show(_ContinueOrNew);
 			}
         }
 
@@ -270,11 +270,11 @@ namespace LightsUp
         {
         }
 
-        private void StrateyContinue()
+        private void StrategyContinue()
         {
         }
 
-        private void StrateyNew()
+        private void StrategyNew()
         {
         }
 
@@ -292,7 +292,7 @@ namespace LightsUp
                 // The message box container is created on first need and then reused.
                 if (_MessageBoxPopupContainer == null)
                 {
-                    _MessageBoxPopupContainer = new C.PopupCotainer(this);
+                    _MessageBoxPopupContainer = new C.PopupContainer(this);
                 }
                 _MessageBoxPopupContainer.Show(_GartatiaMessageBox);
             }
@@ -460,10 +460,10 @@ namespace LightsUp
 
         #endregion
 
-        private C.PopupCotainer _ClassicPopupCotainer;
+        private C.PopupContainer _ClassicPopupContainer;
 		
         private object GameData;
 
-        private C.PopupCotainer _MessageBoxPopupContainer;
+        private C.PopupContainer _MessageBoxPopupContainer;
     }
 }

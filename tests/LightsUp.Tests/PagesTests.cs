@@ -149,7 +149,7 @@ namespace LightsUp.Tests
         public void APopupSaysItIsClosingBeforeItGoesAndBackClosesItWithoutAChoice()
         {
             var dialog = new ContinueOrNew();
-            var container = new PopupCotainer((MainPage)CurrentPage);
+            var container = new PopupContainer((MainPage)CurrentPage);
             var log = new List<string>();
             container.OnClosing += (s, e) => log.Add("closing " + dialog.DialogResult + ", open " + Popup.OpenPopups.Count);
             container.OnClosed += (s, e) => log.Add("closed " + dialog.DialogResult + ", open " + Popup.OpenPopups.Count);

@@ -112,21 +112,21 @@ namespace LightsUp.GameComponents
 
         private void RotateAimingPoint()
         {
-            // Rotationg_Completed re-arms this while Visible, so it loops until Visible turns
+            // Rotation_Completed re-arms this while Visible, so it loops until Visible turns
             // false.
-            base.Rotate(180, Global.AIMING_POINT_ROTATION_DURATION, false, Rotationg_Completed);
+            base.Rotate(180, Global.AIMING_POINT_ROTATION_DURATION, false, Rotation_Completed);
             base.ScaleTransform(1, 0.8f, Global.AIMING_POINT_ROTATION_DURATION, true, null);
         }
 
-        private void Rotationg_Completed(object sender)
+        private void Rotation_Completed(object sender)
         {
             if (Visible)
                 RotateAimingPoint();
         }
 
-        public void SetAimingPosition(Vector2 touchPostion)
+        public void SetAimingPosition(Vector2 touchPosition)
         {
-            Vector2 relativeP = touchPostion - BoardLeftTopCorner;
+            Vector2 relativeP = touchPosition - BoardLeftTopCorner;
             int horizontalIndex = (int)relativeP.X / Global.CELL_WIDTH;
             int verticalIndex = (int)relativeP.Y / Global.CELL_HEIGHT;
             

@@ -265,7 +265,7 @@ namespace LightsUp.GameComponents
         /// </summary>
         public void Destroy()
         {
-            GamePage.Components.Remove(UnkownForeground);
+            GamePage.Components.Remove(UnknownForeground);
             if (AttachedBug != null)
             {
                 AttachedBug.AttachedToCell = null;
@@ -335,9 +335,9 @@ namespace LightsUp.GameComponents
                 {
                     AttachedBug.SetPosition(Position);
                 }
-                else if (UnkownForeground != null)
+                else if (UnknownForeground != null)
                 {
-                    UnkownForeground.SetPosition(Position);
+                    UnknownForeground.SetPosition(Position);
                 }
             }
         }
@@ -837,25 +837,25 @@ namespace LightsUp.GameComponents
 
         #region fog less part
 
-        MovableGameComponent UnkownForeground { get; set; }
+        MovableGameComponent UnknownForeground { get; set; }
 
         void InitUnknownCell()
         {
             // Created only once, even if the type is set to Unknown again.
-            if (UnkownForeground == null)
+            if (UnknownForeground == null)
             {
-                UnkownForeground = new MovableGameComponent(GamePage);
-                UnkownForeground.LoadBaseTexture("UnknownForeground");
+                UnknownForeground = new MovableGameComponent(GamePage);
+                UnknownForeground.LoadBaseTexture("UnknownForeground");
                 // Drawn above the cell.
-                UnkownForeground.DrawOrder = 7;
-                GamePage.Components.Add(UnkownForeground);
+                UnknownForeground.DrawOrder = 7;
+                GamePage.Components.Add(UnknownForeground);
             }
         }
 
         void TurnIntoKnownCell()
         {
             // The fog spins ten full turns over the burn duration before the cell is revealed.
-            UnkownForeground.Rotate(360 * 10, Global.BURNING_DURATION, true, (sender) =>
+            UnknownForeground.Rotate(360 * 10, Global.BURNING_DURATION, true, (sender) =>
             {
                 BubbleType type = CoreLogic.GetBubbleType();
                 // Draws again until the type is not Unknown, so a revealed cell can never be fog
@@ -867,8 +867,8 @@ namespace LightsUp.GameComponents
                 int rotationQuarterCount = CoreLogic.GetRotation();
                 // Rebuilds the sprite, state, rotation and antennas for the new type.
                 InitMyself(type, rotationQuarterCount);
-                GamePage.Components.Remove(UnkownForeground);
-                UnkownForeground = null;
+                GamePage.Components.Remove(UnknownForeground);
+                UnknownForeground = null;
             });
 
             return;

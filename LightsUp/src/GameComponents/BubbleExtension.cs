@@ -9,7 +9,7 @@ namespace LightsUp.GameComponents
         /// Builds a new cell of the same type and turn. Position, state, gift and bug are not
         /// copied.
         /// </summary>
-        public static Bubble Colone(this Bubble source)
+        public static Bubble Clone(this Bubble source)
         {
             return new Bubble(source.GamePage, source.BubbleType, source.RotationQuarterCount);
         }

@@ -215,7 +215,7 @@ namespace LightsUp.GameComponents
                 })
             );
 
-            PlayGiftCollectionSoundeEffect();
+            PlayGiftCollectionSoundEffect();
         }
 
         public void Abort()
@@ -269,7 +269,7 @@ namespace LightsUp.GameComponents
             twinkle.Visible = false;
         }
 
-        private void PlayGiftCollectionSoundeEffect()
+        private void PlayGiftCollectionSoundEffect()
         {
             SEI_Collection.Volume = App.SoundEffectVolume;
             SEI_Collection.Play();

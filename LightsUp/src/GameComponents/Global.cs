@@ -227,7 +227,7 @@ namespace LightsUp.GameComponents
         public const string LIGHTNING_TUTORIAL_SHOWN = "LightningTutorialShown";
         public const string CLASSIC_LOCAL_HIGH_SCORE = "ClassicLocalHighScore";
         public const string MUSIC_VOLUME = "MusicVolume";
-        public const string SOUNDE_EFFECT_VOLUME = "SoundEffectVolume";
+        public const string SOUND_EFFECT_VOLUME = "SoundEffectVolume";
         public const string CLASSIC_LAST_SUBMITTED_HIGH_SCORE = "ClassicLastSubmittedHighScore";
         #endregion
     }

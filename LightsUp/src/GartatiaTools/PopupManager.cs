@@ -4,11 +4,11 @@ using System.Windows.Controls;
 namespace GartatiaTools
 {
     /// <summary>
-    /// Knows the open PopupCotainers, so a control shown in one can close it.
+    /// Knows the open PopupContainers, so a control shown in one can close it.
     /// </summary>
     public static class PopupManager
     {
-        private static readonly List<PopupCotainer> openContainers = new List<PopupCotainer>();
+        private static readonly List<PopupContainer> openContainers = new List<PopupContainer>();
 
         /// <summary>
         /// Closes the container showing the content; nothing happens when none shows it. The
@@ -16,19 +16,19 @@ namespace GartatiaTools
         /// </summary>
         public static void CloseMeAsPopup(UserControl content, object arg = null)
         {
-            PopupCotainer container = openContainers.Find(c => c.Content == content);
+            PopupContainer container = openContainers.Find(c => c.Content == content);
             if (container != null)
             {
                 container.Close();
             }
         }
 
-        internal static void Register(PopupCotainer container)
+        internal static void Register(PopupContainer container)
         {
             openContainers.Add(container);
         }
 
-        internal static void Unregister(PopupCotainer container)
+        internal static void Unregister(PopupContainer container)
         {
             openContainers.Remove(container);
         }

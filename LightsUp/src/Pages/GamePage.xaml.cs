@@ -974,7 +974,7 @@ namespace LightsUp
                         bug.ShouldMoveForward = false;
 
                     cell.Burn(FromDirection, null);
-                    PlayThunderSoundeEffect();
+                    PlayThunderSoundEffect();
                     CoreLogic.CurrentGameState = GameState.Burning;
                     // Marks this burn as lightning-started, so refills during it do not raise
                     // ChainCount.
@@ -1141,14 +1141,14 @@ namespace LightsUp
                 Bubble current = CoreLogic.Bubbles[bubble.Board_Y, x];
                 result.Add(current);
 
-                Bubble cloned = current.Colone();
+                Bubble cloned = current.Clone();
                 cloned.Board_X = current.Board_X - 5;
                 cloned.Board_Y = bubble.Board_Y;
                 cloned.SetPosition(cloned.Board_X * cloned.Width + 80, bubble.Position.Y);
                 result.Add(cloned);
                 this.Components.Add(cloned);
 
-                cloned = current.Colone();
+                cloned = current.Clone();
                 cloned.Board_X = current.Board_X + 5;
                 cloned.Board_Y = bubble.Board_Y;
                 cloned.SetPosition(cloned.Board_X * cloned.Width + 80, bubble.Position.Y);
@@ -1166,14 +1166,14 @@ namespace LightsUp
                 Bubble current = CoreLogic.Bubbles[y, bubble.Board_X];
                 result.Add(current);
 
-                Bubble cloned = current.Colone();
+                Bubble cloned = current.Clone();
                 cloned.Board_X = bubble.Board_X;
                 cloned.Board_Y = current.Board_Y - 8;
                 cloned.SetPosition(bubble.Position.X, cloned.Board_Y * cloned.Height + 180);
                 result.Add(cloned);
                 this.Components.Add(cloned);
 
-                cloned = current.Colone();
+                cloned = current.Clone();
                 cloned.Board_X = bubble.Board_X;
                 cloned.Board_Y = current.Board_Y + 8;
                 cloned.SetPosition(bubble.Position.X, cloned.Board_Y * cloned.Height + 180);
@@ -1252,7 +1252,7 @@ namespace LightsUp
             _PreviousBurningEffectIndex = index;
         }
 
-        void PlayThunderSoundeEffect()
+        void PlayThunderSoundEffect()
         {
             SEI_Thunder.Volume = App.SoundEffectVolume;
             SEI_Thunder.Play();

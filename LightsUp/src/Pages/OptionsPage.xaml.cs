@@ -113,14 +113,14 @@ namespace LightsUp
         {
             // The container is created and subscribed once, so Popup_Closed runs a single time per
             // close.
-            if (_PopupCotainer == null)
+            if (_PopupContainer == null)
             {
-                _PopupCotainer = new PopupCotainer(this);
-                _PopupCotainer.OnClosed += Popup_Closed;
+                _PopupContainer = new PopupContainer(this);
+                _PopupContainer.OnClosed += Popup_Closed;
             }
             // This clears the previous answer so an earlier Yes does not carry into this dialog.
             _Confirm.ResetDialogResult();
-            _PopupCotainer.Show(_Confirm);
+            _PopupContainer.Show(_Confirm);
         }
 
 
@@ -202,7 +202,7 @@ namespace LightsUp
         private string _FeedbackSamplePath = "Audio/Feedback.wav";
         SoundEffectInstance SEI_Feedback;
         private App App { get { return Application.Current as App; } }
-        private PopupCotainer _PopupCotainer;
+        private PopupContainer _PopupContainer;
         private ResetConfirm _Confirm = new ResetConfirm();
     }
 }

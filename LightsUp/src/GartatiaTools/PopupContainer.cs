@@ -11,7 +11,7 @@ namespace GartatiaTools
     /// The content closes it through PopupManager.CloseMeAsPopup; the page's Back key closes it
     /// too, without leaving the page.
     /// </summary>
-    public class PopupCotainer
+    public class PopupContainer
     {
         #region Fields
 
@@ -34,7 +34,7 @@ namespace GartatiaTools
 
         #endregion
 
-        public PopupCotainer(PhoneApplicationPage page)
+        public PopupContainer(PhoneApplicationPage page)
         {
             this.page = page;
         }
