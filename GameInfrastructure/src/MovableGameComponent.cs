@@ -294,13 +294,13 @@ namespace GameInfrastructure
                 if (this.MovementTime < this.MovementDuration)
                 {
                     this.MovementTime += elapsedTime;
-                    double xx = (double)(this.Movement_X) * elapsedTime.TotalMilliseconds / this.MovementDuration.TotalMilliseconds;
-                    double yy = (double)(this.Movement_Y) * elapsedTime.TotalMilliseconds / this.MovementDuration.TotalMilliseconds;
-                    if ((Movement_X > 0 && Position.X + xx > MovementTarget_X) || (Movement_X < 0 && Position.X + xx < MovementTarget_X)) //to the target
-                        xx = MovementTarget_X - Position.X;
-                    if ((Movement_Y > 0 && Position.Y + yy > MovementTarget_Y) || (Movement_Y < 0 && Position.Y + yy < MovementTarget_Y)) //to the target
-                        yy = MovementTarget_Y - Position.Y;
-                    SetPosition(Position.X + (float)xx, Position.Y + (float)yy);
+                    double stepX = (double)(this.Movement_X) * elapsedTime.TotalMilliseconds / this.MovementDuration.TotalMilliseconds;
+                    double stepY = (double)(this.Movement_Y) * elapsedTime.TotalMilliseconds / this.MovementDuration.TotalMilliseconds;
+                    if ((Movement_X > 0 && Position.X + stepX > MovementTarget_X) || (Movement_X < 0 && Position.X + stepX < MovementTarget_X)) //to the target
+                        stepX = MovementTarget_X - Position.X;
+                    if ((Movement_Y > 0 && Position.Y + stepY > MovementTarget_Y) || (Movement_Y < 0 && Position.Y + stepY < MovementTarget_Y)) //to the target
+                        stepY = MovementTarget_Y - Position.Y;
+                    SetPosition(Position.X + (float)stepX, Position.Y + (float)stepY);
                 }
                 else
                 {
@@ -401,11 +401,11 @@ namespace GameInfrastructure
 
         public void SetOpacity(float opacity)
         {
-            int tmp = (int)(255 * opacity);
-            this.DrawColor.A = (byte)tmp;
-            this.DrawColor.R = (byte)tmp;
-            this.DrawColor.G = (byte)tmp;
-            this.DrawColor.B = (byte)tmp;
+            int alpha = (int)(255 * opacity);
+            this.DrawColor.A = (byte)alpha;
+            this.DrawColor.R = (byte)alpha;
+            this.DrawColor.G = (byte)alpha;
+            this.DrawColor.B = (byte)alpha;
         }
 
         private TimeSpan FadingDuration = TimeSpan.Zero;
@@ -482,11 +482,11 @@ namespace GameInfrastructure
                     FadingBack = false;
                     FadingTime = FadingDuration = TimeSpan.Zero;
                     // An auto-reversed fade ends on from, a plain one on to.
-                    int tmp = FadeAutoReverse ? FadingFrom : FadingTo;
-                    this.DrawColor.A = (byte)tmp;
-                    this.DrawColor.R = (byte)tmp;
-                    this.DrawColor.G = (byte)tmp;
-                    this.DrawColor.B = (byte)tmp;
+                    int alpha = FadeAutoReverse ? FadingFrom : FadingTo;
+                    this.DrawColor.A = (byte)alpha;
+                    this.DrawColor.R = (byte)alpha;
+                    this.DrawColor.G = (byte)alpha;
+                    this.DrawColor.B = (byte)alpha;
 
                     if (FadingCompleted != null)
                         FadingCompleted(this);

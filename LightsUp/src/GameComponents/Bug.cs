@@ -553,21 +553,21 @@ namespace LightsUp.GameComponents
                 // Queen and King jump up to two cells forward.
                 if (Board_Y < 6)
                 {
-                    int TempJumpyScale = 2;
+                    int JumpDistance = 2;
 
                     // Count the available cells
-                    while (CoreLogic.Bubbles[Board_Y + TempJumpyScale, Board_X].AttachedBug != null)
+                    while (CoreLogic.Bubbles[Board_Y + JumpDistance, Board_X].AttachedBug != null)
                     {
-                        TempJumpyScale--;
-                        if (TempJumpyScale <= 0)
+                        JumpDistance--;
+                        if (JumpDistance <= 0)
                             break;
                     }
 
-                    // If there is available cells for this temporary jumpy scale.
-                    if (TempJumpyScale > 0)
+                    // If there is available cells for this jump distance.
+                    if (JumpDistance > 0)
                     {
                         // Attach before MoveTo so WhereItShouldBe returns the new cell.
-                        AttachedToCell = CoreLogic.Bubbles[Board_Y + TempJumpyScale, Board_X];
+                        AttachedToCell = CoreLogic.Bubbles[Board_Y + JumpDistance, Board_X];
 
                         base.MoveTo(WhereItShouldBe, Global.BUG_MOVING_DURATION, sender =>
                         {

@@ -187,9 +187,9 @@ namespace LightsUp.GameComponents
 
             // Estimate flying distance
             double dX = 2 - AttachedToCell.Board_X;
-            int gridX_Relative_Y = AttachedToCell.Board_Y + 1;
+            int dY = AttachedToCell.Board_Y + 1;
 
-            double distance = Math.Sqrt(dX * dX + gridX_Relative_Y * gridX_Relative_Y);
+            double distance = Math.Sqrt(dX * dX + dY * dY);
 
             TimeSpan flyingTime = TimeSpan.FromMilliseconds((Global.GIFT_MOVEMENT_DURATION.TotalMilliseconds * (distance / 3d)));
 

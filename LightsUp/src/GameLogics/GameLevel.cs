@@ -112,15 +112,15 @@ namespace LightsUp.GameLogics
         {
             // Refill bug waves
             BugWaves.Clear();
-            List<List<BugType>> tmp = GameLevelPresets.Current.GetBugWavesOfLevel(Level).ToList();
+            List<List<BugType>> presetWaves = GameLevelPresets.Current.GetBugWavesOfLevel(Level).ToList();
 
             // Random shuffle into the stack: each preset wave is popped exactly once, in random
             // order, before the stack is refilled. For example, 3 presets give 3 pops.
-            while (tmp.Count > 0)
+            while (presetWaves.Count > 0)
             {
-                int index = Global.Random.Next(tmp.Count);
-                BugWaves.Push(tmp[index]);
-                tmp.RemoveAt(index);
+                int index = Global.Random.Next(presetWaves.Count);
+                BugWaves.Push(presetWaves[index]);
+                presetWaves.RemoveAt(index);
             }
         }
 
