@@ -260,7 +260,7 @@ namespace GameInfrastructure
         /// <summary>
         /// absolute move
         /// at least for x or y 
-        /// and will move continueously until both x and y meet the target
+        /// and will move continuously until both x and y meet the target
         /// </summary>
         public void MoveTo(float x, float y, TimeSpan duration, Action<object> completed = null)
         {

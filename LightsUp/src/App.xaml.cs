@@ -452,7 +452,7 @@ namespace LightsUp
 		
         private XFeatures.Leaderboard _Leaderboard;
 		/// <summary>
-		/// Used when SummitScoreAsync has been called.
+		/// Called when SubmitScore completes.
 		/// </summary>
 		private void Leaderboard_SubmitScoreCompleted(object sender, X.AsyncEventArgs e)
 		{

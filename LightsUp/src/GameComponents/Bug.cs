@@ -162,7 +162,7 @@ namespace LightsUp.GameComponents
                 // Check if the value is being changed to prevent unnecessary set, which will result in the infinite loop set (Bubble::AttachedTo <-> Bug::AttachedTo)
                 if (_AttachedToCell != value)
                 {
-                    // Firsly detach the bug from the cell
+                    // Firstly detach the bug from the cell
                     if (_AttachedToCell != null)
                         if (_AttachedToCell.AttachedBug == this)
                         {
@@ -631,7 +631,7 @@ namespace LightsUp.GameComponents
                 }
                 else
                 {
-                    // Abort the gift, relase it from the holder back to the gifts pool.
+                    // Abort the gift, release it from the holder back to the gifts pool.
                     AttachedToCell.AttachedGift.Abort();
                 }
             }

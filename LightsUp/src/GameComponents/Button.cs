@@ -114,7 +114,7 @@ namespace LightsUp.GameComponents
                                 // Change it to normal texture
                                 SourceRectangle.X = SourceRectangleX;
 
-                                // Exucte the delegate
+                                // Execute the delegate
                                 if (GotFocus)
                                 {
                                     GotFocus = false;

@@ -30,7 +30,7 @@ namespace LightsUp.GameComponents
         TimeSpan DisplayTime = TimeSpan.Zero;
         #endregion
 
-        #region Construcotrs
+        #region Constructors
         public DisplaySequence(IGamePage gamePage, SpriteFont displayFont)
         {
             this.GamePage = gamePage;

@@ -64,7 +64,7 @@ namespace LightsUp.GameComponents
         /// </summary>
         public const int CELL_ROTATING_DRAW_ORDER = -1;
         /// <summary>
-        /// Cell is located between Cell_ROTATING_DRAW_ORDER, hence can correctly display shining effect; Cell also has to be above background(0) to show correcttly
+        /// Cell is located between Cell_ROTATING_DRAW_ORDER, hence can correctly display shining effect; Cell also has to be above background(0) to show correctly
         /// </summary>
         public const int CELL_NORMAL_DRAW_ORDER = 0;
         /// <summary>
@@ -77,7 +77,7 @@ namespace LightsUp.GameComponents
         public const int BOMB_EXPLOSION_DRAW_ORDER = 1;
 
         /// <summary>
-        /// TopBar defines the title area of game page, and in ITEM phase, it is a background of game items locted above it
+        /// TopBar defines the title area of game page, and in ITEM phase, it is a background of game items located above it
         /// </summary>
         public const int TOP_BAR_DRAW_ORDER = 2;
 

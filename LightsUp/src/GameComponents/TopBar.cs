@@ -45,7 +45,7 @@ namespace LightsUp.GameComponents
             base.GamePage = gamePage;
             base.GamePage.Components.Add(this);
             
-            // This top bar is over everyting, because we need to show the gift bounce effect above cells.
+            // This top bar is over everything, because we need to show the gift bounce effect above cells.
             DrawOrder = 2;
 
             // GamePage must already be set here, because every init step loads content through it.
@@ -82,7 +82,7 @@ namespace LightsUp.GameComponents
                 null, // Source rectangle
                 Color.White, // Tint color with alpha value from 0 to 255.
                 Rotation, // Object's rotation
-                Origin, // origin for transormations
+                Origin, // origin for transformations
                 Scale, // scale for transformation
                 Effects, // effects
                 LayerDepth);// layer  for ordering

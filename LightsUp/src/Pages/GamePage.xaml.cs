@@ -843,7 +843,7 @@ namespace LightsUp
         #endregion
 
 
-        #region Handling game player gestue, core
+        #region Handling game player gesture, core
         private void HandleGesture()
         {
             TouchCollection touchCollection = TouchPanel.GetState();
@@ -1184,7 +1184,7 @@ namespace LightsUp
         }
         #endregion
 
-        #region Handing game core back ground drawing
+        #region Handling game core back ground drawing
         private void LoadBackground()
         {
             this.GameBoardBackgroundTexture = ContentManager.Load<Texture2D>("GameBoardBackground");
@@ -1273,7 +1273,7 @@ namespace LightsUp
         }
         #endregion
 
-        #region Haning Lighting effect
+        #region Handling Lightning effect
         void InitLightningEffect()
         {
             LightningEffect = new BurningEffectWrapper(this);

@@ -201,7 +201,7 @@ namespace LightsUp {
             NavigationService.Navigate(new Uri(uriString, UriKind.Relative));
         }
 
-        #region Internal Methords
+        #region Internal Methods
         /// <summary>
         /// Frees image memory while the page is off screen. ReattachImages must cover the same
         /// elements.
@@ -247,6 +247,6 @@ namespace LightsUp {
             replayButton.ReattachSource();
             okButton.ReattachSource();
         }
-        #endregion Internal Methords
+        #endregion Internal Methods
     }
 }
