@@ -142,10 +142,7 @@ namespace GameInfrastructure
                 {
                     _DrawText = value;
                     DrawTextSize = this.DrawTextFont.MeasureString(_DrawText);
-                    Vector2 origin = new Vector2();
-                    origin.X = DrawTextSize.X / 2;
-                    origin.Y = DrawTextSize.Y / 2;
-                    this.Origin = origin;
+                    this.Origin = new Vector2(DrawTextSize.X / 2, DrawTextSize.Y / 2);
                 }
             }
             get
@@ -251,8 +248,8 @@ namespace GameInfrastructure
             this.Movement_Y = y;
             this.MovementDuration = duration;
             this.MovementTime = TimeSpan.Zero;
-            this.MovementTarget_X = (float)(Position.X + x);
-            this.MovementTarget_Y = (float)(Position.Y + y);
+            this.MovementTarget_X = Position.X + x;
+            this.MovementTarget_Y = Position.Y + y;
             this.MovingCompleted = completed;
             _IsMoving = true;
         }
@@ -294,8 +291,8 @@ namespace GameInfrastructure
                 if (this.MovementTime < this.MovementDuration)
                 {
                     this.MovementTime += elapsedTime;
-                    double stepX = (double)(this.Movement_X) * elapsedTime.TotalMilliseconds / this.MovementDuration.TotalMilliseconds;
-                    double stepY = (double)(this.Movement_Y) * elapsedTime.TotalMilliseconds / this.MovementDuration.TotalMilliseconds;
+                    double stepX = this.Movement_X * elapsedTime.TotalMilliseconds / this.MovementDuration.TotalMilliseconds;
+                    double stepY = this.Movement_Y * elapsedTime.TotalMilliseconds / this.MovementDuration.TotalMilliseconds;
                     if ((Movement_X > 0 && Position.X + stepX > MovementTarget_X) || (Movement_X < 0 && Position.X + stepX < MovementTarget_X)) //to the target
                         stepX = MovementTarget_X - Position.X;
                     if ((Movement_Y > 0 && Position.Y + stepY > MovementTarget_Y) || (Movement_Y < 0 && Position.Y + stepY < MovementTarget_Y)) //to the target
@@ -468,7 +465,7 @@ namespace GameInfrastructure
                     CurrentAlpha += amount;
 
                     // Clamped so the byte casts below cannot wrap.
-                    CurrentAlpha = (Int64)MathHelper.Clamp(CurrentAlpha, (Int64)0, (Int64)255);
+                    CurrentAlpha = (Int64)MathHelper.Clamp(CurrentAlpha, 0, 255);
                     this.DrawColor.A = (byte)CurrentAlpha;
                     this.DrawColor.R = (byte)CurrentAlpha;
                     this.DrawColor.G = (byte)CurrentAlpha;
@@ -579,11 +576,11 @@ namespace GameInfrastructure
                         if (ScalingTime.Ticks >= ScalingDuration.Ticks / 2)
                             this.ScalingBack = true;
                         // Double rate with reversal at half time, as in Update_Fading.
-                        amount = (float)(2 * ScaleAmount * elapsedTime.Ticks / ScalingDuration.Ticks);
+                        amount = 2 * ScaleAmount * elapsedTime.Ticks / ScalingDuration.Ticks;
                         amount = ScalingBack ? -amount : amount;
                     }
                     else
-                        amount = (float)(ScaleAmount * elapsedTime.Ticks / ScalingDuration.Ticks);
+                        amount = ScaleAmount * elapsedTime.Ticks / ScalingDuration.Ticks;
                     Scale += amount;
                 }
                 else

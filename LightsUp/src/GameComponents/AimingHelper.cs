@@ -94,11 +94,10 @@ namespace LightsUp.GameComponents
                 return;
             }
             float distance = Vector2.Distance(base.Position, Global.BATTERY_POSITION);
-            Vector2 destination = Global.BATTERY_POSITION;
 
             // Duration scales with distance at 800 px per LIGHTNING_HIDE_DURATION, so 400 px takes
             // 500 ms.
-            base.MoveTo(destination,
+            base.MoveTo(Global.BATTERY_POSITION,
                 TimeSpan.FromMilliseconds(Global.LIGHTNING_HIDE_DURATION.TotalMilliseconds * distance / 800),
                 new Action<object>((sender) =>
                 {

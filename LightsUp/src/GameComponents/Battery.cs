@@ -250,7 +250,7 @@ namespace LightsUp.GameComponents
         {
             // Fades alpha from 255 to 64 over TwinkleInterval, 1 s, and restarts from the
             // callback.
-            component.Fade((int)Color.White.A, 64, TwinkleInterval, true, (sender) =>
+            component.Fade(Color.White.A, 64, TwinkleInterval, true, (sender) =>
             {
                 this.Twinkle(component);
             });

@@ -253,9 +253,8 @@ namespace LightsUp.GameComponents
         private Twinkle PickUpATwinkle()
         {
             // A new twinkle is created for every collection.
-            Twinkle twinkle = null;
-                twinkle = new Twinkle(GamePage, GiftType);
-                twinkle.Visible = true;
+            Twinkle twinkle = new Twinkle(GamePage, GiftType);
+            twinkle.Visible = true;
 
             GamePage.Components.Add(twinkle);
             twinkle.SetPosition(Position.X, Position.Y);

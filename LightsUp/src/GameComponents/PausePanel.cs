@@ -85,7 +85,7 @@ namespace LightsUp.GameComponents
 
             this.SetPosition((float)this.GamePage.ScreenWidth / 2f, (float)this.GamePage.ScreenHeight / 2f);
             // The mask fades from alpha 0 to 255 while the board and buttons slide in.
-            this.Fade(0, (int)Color.White.A, Global.PausePanelMovementDuration);
+            this.Fade(0, Color.White.A, Global.PausePanelMovementDuration);
 
             this.ClapperBoard.Rotation = InitialRotation;
             // Starts half a screen height above the top and drops to y 220.
@@ -97,15 +97,15 @@ namespace LightsUp.GameComponents
             this.GamePage.NonStopComponentsPost.Add(this.ResumeButton);
             // With a 480-wide screen, Resume starts at x -240 and moves by 480 to the centre, 240.
             // Restart mirrors this from 720.
-            this.ResumeButton.SetPosition(-(float)this.GamePage.ScreenWidth / 2, (float)480);
+            this.ResumeButton.SetPosition(-(float)this.GamePage.ScreenWidth / 2, 480);
             // A button only starts listening once its slide-in finishes, so taps during the
             // animation are ignored.
             this.ResumeButton.MoveBy((float)this.GamePage.ScreenWidth, 0, Global.PausePanelMovementDuration, (sender) => { this.ResumeButton.StartListening(); });
             this.GamePage.NonStopComponentsPost.Add(this.RestartButton);
-            this.RestartButton.SetPosition((float)this.GamePage.ScreenWidth * 3 / 2, (float)600);
+            this.RestartButton.SetPosition((float)this.GamePage.ScreenWidth * 3 / 2, 600);
             this.RestartButton.MoveBy(-(float)this.GamePage.ScreenWidth, 0, Global.PausePanelMovementDuration, (sender) => { this.RestartButton.StartListening(); });
             this.GamePage.NonStopComponentsPost.Add(this.QuitButton);
-            this.QuitButton.SetPosition(-(float)this.GamePage.ScreenWidth / 2, (float)720);
+            this.QuitButton.SetPosition(-(float)this.GamePage.ScreenWidth / 2, 720);
             this.QuitButton.MoveBy((float)this.GamePage.ScreenWidth, 0, Global.PausePanelMovementDuration, (sender) => { this.QuitButton.StartListening(); });
 
             // Set at once, before the slide-in ends.
@@ -137,7 +137,7 @@ namespace LightsUp.GameComponents
         /// </summary>
         private void ContinueHiding()
         {
-            this.Fade((int)Color.White.A, 0, Global.PausePanelMovementDuration, false, (sender) =>
+            this.Fade(Color.White.A, 0, Global.PausePanelMovementDuration, false, (sender) =>
             {
                 //before remove, all the children components should have finished transition. Otherwise they might not be removed
                 this.GamePage.NonStopComponentsPost.Remove(this);

@@ -159,7 +159,7 @@ namespace LightsUp.GameComponents
 
         public void UpdateProgressBar()
         {
-            float Progress = (float)LightsUp.GameLogics.CoreLogic.CurrentGameLevel.Progress / (float)LightsUp.GameLogics.CoreLogic.CurrentGameLevel.Goal;
+            float Progress = (float)LightsUp.GameLogics.CoreLogic.CurrentGameLevel.Progress / LightsUp.GameLogics.CoreLogic.CurrentGameLevel.Goal;
 
             // Example on a 480-wide screen: Progress 30 and Goal 60 give 0.5, so x = 240 + 450 *
             // (-0.5) = 15.

@@ -227,7 +227,6 @@ namespace LightsUp.GameLogics
             bool rightBorderDetected = false;
             GetConnectionTree(bubble, ref connectionTree, ref leftBorderDetected, ref rightBorderDetected);
 
-            int bugInFireCount = 0;
             foreach (Bubble b in connectionTree)
             {
                 // Every cell in the chain is frozen, but flames start only from left-edge cells
@@ -235,8 +234,6 @@ namespace LightsUp.GameLogics
                 b.State = CellState.Frozen;
                 if (b.Board_X == 0 && b.LeftAntenna)
                     b.Burn(Direction.Left, null);
-                if (b.AttachedBug != null)
-                    bugInFireCount++;
             }
             GamePage.Current.PlayBurningSoundEffect();
             CurrentGameState = GameState.Burning;

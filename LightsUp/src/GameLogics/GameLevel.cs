@@ -148,10 +148,8 @@ namespace LightsUp.GameLogics
             // Each capture replaces the previous snapshot rather than appending to it.
             SavedCells.Clear();
 
-            Bubble cell;
-            foreach (Bubble cell_T in cells)
+            foreach (Bubble cell in cells)
             {
-                cell = cell_T;
                 // Empty board slots are null and are not saved.
                 if (cell != null)
                 {

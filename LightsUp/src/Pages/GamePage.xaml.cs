@@ -143,7 +143,7 @@ namespace LightsUp
         public GamePage()
         {
             InitializeComponent();
-            this._ContentManager = (Application.Current as App).Content;
+            this._ContentManager = App.Content;
 
             this._GameTimer = new GameTimer();
             // 166667 ticks of 100 ns is about 16.67 ms, which gives roughly 60 updates per second.
@@ -1246,7 +1246,7 @@ namespace LightsUp
             // is -1 before the first call.
             int index = Global.Random.NextOtherThan(SEI_Burn_List.Count, _PreviousBurningEffectIndex);
             SoundEffectInstance sei = SEI_Burn_List[index];
-            sei.Volume = (Application.Current as App).SoundEffectVolume;
+            sei.Volume = App.SoundEffectVolume;
             sei.Play();
 
             _PreviousBurningEffectIndex = index;
@@ -1291,7 +1291,7 @@ namespace LightsUp
                 // Uses i / 10, so t runs from 0 to 0.9 and the last node stops short of the touch
                 // point. UpdateLightningEffect respaces the nodes to reach the aiming point on the
                 // next frame.
-                var p = Vector2.Lerp(Global.BATTERY_POSITION, dragPosition, (float)i / (float)LIGHTNING_NODES_COUNT);
+                var p = Vector2.Lerp(Global.BATTERY_POSITION, dragPosition, (float)i / LIGHTNING_NODES_COUNT);
                 // Triangular profile with the widest nodes in the middle. With 10 nodes, r = 4.5 -
                 // |i - 4.5|, which gives 0 at i = 0 and i = 9 and 4 at i = 4 and i = 5.
                 var r = ((LIGHTNING_NODES_COUNT - 1) / 2f - Math.Abs(i - (LIGHTNING_NODES_COUNT - 1) / 2f)) * 1f;
@@ -1309,7 +1309,6 @@ namespace LightsUp
             }
             else
             {
-                var distance = Vector2.Distance(AimingHelper.Position, Global.BATTERY_POSITION);
                 // The flows are cleared and the effect removed only after the helper's hide
                 // animation has ended, so the bolt stays visible while the helper retracts.
                 AimingHelper.Hide(false, () => { LightningEffect.ElectricEffect.ClearFlows(); this.Components.Remove(LightningEffect); });
@@ -1327,7 +1326,7 @@ namespace LightsUp
                 var n = LightningFlow.ElectricNodes[j];
                 // Divides by Count - 1, so the first node sits on the battery and the last one
                 // sits exactly on the aiming point.
-                var p = Vector2.Lerp(Global.BATTERY_POSITION, AimingHelper.Position, (float)j / (float)(LightningFlow.ElectricNodes.Count - 1));
+                var p = Vector2.Lerp(Global.BATTERY_POSITION, AimingHelper.Position, (float)j / (LightningFlow.ElectricNodes.Count - 1));
                 n.FiducialPoint = p;
                 // The radius rises linearly toward the middle node and is scaled by distance/100.
                 // With 10 nodes at 200 px, nodes 4 and 5 get (4.5 - 0.5) * 2 = 8 and both ends get

@@ -77,8 +77,7 @@ namespace LightsUp
 
         private void MusicVolumeChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
-            double volume = (sender as Slider).Value / 100;
-            NewMusicVolume = (float)volume;
+            NewMusicVolume = (float)((sender as Slider).Value / 100);
             // The player volume changes live only while App.MusicIsMine is set; otherwise only the
             // pending value moves.
             if (this.App.MusicIsMine)
@@ -92,8 +91,7 @@ namespace LightsUp
 
         private void SoundEffectVolumeChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
-            double volume = (sender as Slider).Value / 100;
-            NewSoundEffectVolume = (float)volume;
+            NewSoundEffectVolume = (float)((sender as Slider).Value / 100);
         }
 
         private void SoundEffectVolumeSlider_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
