@@ -41,7 +41,7 @@ namespace LightsUp.GameComponents
             : base(gamePage)
         {
             this.LoadBaseTexture("CloudFrame");
-            this.DrawOrder = 3;
+            this.DrawOrder = Global.BATTERY_DRAW_ORDER;
             this.SetPosition(Global.BATTERY_POSITION);
             // The battery registers itself here. Clouds and lightning are added to Components only
             // when shown.
@@ -94,7 +94,7 @@ namespace LightsUp.GameComponents
                 }
                 else//If battery is full
                 {
-                    CoreLogic.TopBar.AddScore(100);
+                    CoreLogic.TopBar.AddScore(Global.LIGHTNING_UNIT_PRICE);
                 }
 
                 if (CoreLogic.CurrentGameLevel.BatteryBalance >= Battery.Capacity)//If battery is full

@@ -137,8 +137,8 @@ namespace LightsUp.GameComponents
         {
             get
             {
-                _WhereItShouldBe.X = Board_X * Width + 80f;
-                _WhereItShouldBe.Y = Board_Y * Height + 180f;
+                _WhereItShouldBe.X = Board_X * Width + Global.BoardOffset_X;
+                _WhereItShouldBe.Y = Board_Y * Height + Global.BoardOffset_Y;
                 return _WhereItShouldBe;
             }
         }
@@ -218,7 +218,7 @@ namespace LightsUp.GameComponents
         {
             // Created before InitMyself, which loads the sprite sheet into it.
             HintAnimation = new MovableGameComponent(GamePage);
-            HintAnimation.DrawOrder = 1;
+            HintAnimation.DrawOrder = Global.CELL_HINT_DRAW_ORDER;
             InitMyself(bubbleType, rotationQuarterCount);
         }
 
@@ -472,11 +472,11 @@ namespace LightsUp.GameComponents
                 CoreLogic.UpdateBoard(orderedTree);
 
                 // Drawn under other cells while turning, then restored to 0 in the callback.
-                DrawOrder = -1;
+                DrawOrder = Global.CELL_ROTATING_DRAW_ORDER;
                 base.Rotate(90f, Global.ROTATION_DURATION, false, (obj) =>
                 {
                     Bubble cell = (Bubble)obj;
-                    cell.DrawOrder = 0;
+                    cell.DrawOrder = Global.CELL_NORMAL_DRAW_ORDER;
                     // The antennas change only when the animation ends, so during the turn the
                     // cell still connects by its old openings.
                     cell.RotateAntennas();

@@ -70,7 +70,7 @@ namespace LightsUp.GameComponents
             // Frames are 80 x 80 with the origin at their centre.
             LoadSpriteSheet(SpriteSheet_Bug, 80, 80, 40, 40);
             SourceRectangle.X = 0;
-            DrawOrder = 5;
+            DrawOrder = Global.BUG_DRAW_ORDER;
             gamePage.Components.Add(this);
 
             // This must follow the sheet load above, because the eyes reuse the same texture. The
@@ -194,13 +194,13 @@ namespace LightsUp.GameComponents
                 {
                     // Cell centre in pixels is x = col * 80 + 80 and y = row * 80 + 180. For
                     // example, column 2, row 3 gives (240, 420).
-                    _WhereItShouldBe.X = AttachedToCell.Board_X * 80 + 80f;
-                    _WhereItShouldBe.Y = AttachedToCell.Board_Y * 80 + 180f;
+                    _WhereItShouldBe.X = AttachedToCell.Board_X * Global.CELL_WIDTH + Global.BoardOffset_X;
+                    _WhereItShouldBe.Y = AttachedToCell.Board_Y * Global.CELL_HEIGHT + Global.BoardOffset_Y;
                 }
                 else
                 {
-                    _WhereItShouldBe.X = Board_X * 80 + 80f;
-                    _WhereItShouldBe.Y = Board_Y * 80 + 180f;
+                    _WhereItShouldBe.X = Board_X * Global.CELL_WIDTH + Global.BoardOffset_X;
+                    _WhereItShouldBe.Y = Board_Y * Global.CELL_HEIGHT + Global.BoardOffset_Y;
                 }
 
                 return _WhereItShouldBe;
@@ -337,7 +337,7 @@ namespace LightsUp.GameComponents
         {
             EyeLeft = new MovableGameComponent(GamePage);
             EyeLeft.LoadSpriteSheet(SpriteSheet_Bug, 80, 80, 40, 40);
-            EyeLeft.DrawOrder = 6;
+            EyeLeft.DrawOrder = Global.BUG_EYE_DRAW_ORDER;
             base.GamePage.Components.Add(EyeLeft);
         }
 
@@ -496,7 +496,7 @@ namespace LightsUp.GameComponents
             }
 
             Score.LoadText(ScoreFont, ScoreValue.ToString());
-            Score.DrawOrder = 9;
+            Score.DrawOrder = Global.CELL_BURNT_SCORE_DRAW_ORDER;
             base.GamePage.Components.Add(Score);
             Score.SetPosition(base.Position);
             Score.MoveBy(0, -Height/2, Global.BUG_SCORE_FADING_DURATION, sender =>
@@ -526,10 +526,10 @@ namespace LightsUp.GameComponents
         {
             if (showTransition)
             {
-                base.MoveTo(Board_X * 80 + 80f, 100f, Global.BUG_MOVING_DURATION);
+                base.MoveTo(Board_X * Global.CELL_WIDTH + Global.BoardOffset_X, 100f, Global.BUG_MOVING_DURATION);
             }
             else
-                base.SetPosition(Board_X * 80 + 80f, 100f);
+                base.SetPosition(Board_X * Global.CELL_WIDTH + Global.BoardOffset_X, 100f);
         }
 
         public void MoveAround()

@@ -49,7 +49,7 @@ namespace LightsUp.GameComponents
         public Flame(IGamePage gamePage)
             : base(gamePage)
         {
-            this.DrawOrder = 8;
+            this.DrawOrder = Global.SPARKLE_DRAW_ORDER;
 
             particleEffect_Top = GetParticleEffect();
             particleEffect_Bottom = GetParticleEffect();

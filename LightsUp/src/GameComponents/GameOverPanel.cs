@@ -74,7 +74,7 @@ namespace LightsUp.GameComponents
             : base(gamePage)
         {
             this.LoadBaseTexture("PageMask");
-            this.DrawOrder = 11;
+            this.DrawOrder = Global.LEVEL_END_DRAW_ORDER;
 
             ClapperBoard = new MovableGameComponent(this.GamePage);
             ClapperBoard.LoadSpriteSheet("ClapperBoard", 480, 500, 240, 250);

@@ -113,8 +113,8 @@ namespace LightsUp.GameComponents
             get
             {
                 // Cell (2, 1) gives (240, 260).
-                _WhereItShouldBe.X = 80 * Board_X + 80;
-                _WhereItShouldBe.Y = 80 * Board_Y + 180;
+                _WhereItShouldBe.X = Global.CELL_WIDTH * Board_X + Global.BoardOffset_X;
+                _WhereItShouldBe.Y = Global.CELL_HEIGHT * Board_Y + Global.BoardOffset_Y;
 
                 return _WhereItShouldBe;
             }
@@ -155,7 +155,7 @@ namespace LightsUp.GameComponents
             GiftType = giftType;
             AttachedToCell = cellToAttach;
 
-            DrawOrder = 7;
+            DrawOrder = Global.GIFT_DRAW_ORDER;
         }
 
         #endregion

@@ -35,7 +35,7 @@ namespace LightsUp.GameComponents
             : base(gamePage)
         {
             LoadBaseTexture("PageMask");
-            DrawOrder = 11;
+            DrawOrder = Global.LEVEL_END_DRAW_ORDER;
 
             ClapperBoard = new MovableGameComponent(GamePage);
             ClapperBoard.LoadSpriteSheet("ClapperBoard", 480, 500, 240, 250);

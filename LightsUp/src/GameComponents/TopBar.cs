@@ -46,7 +46,7 @@ namespace LightsUp.GameComponents
             base.GamePage.Components.Add(this);
             
             // This top bar is over everything, because we need to show the gift bounce effect above cells.
-            DrawOrder = 2;
+            DrawOrder = Global.TOP_BAR_DRAW_ORDER;
 
             // GamePage must already be set here, because every init step loads content through it.
             InitTopBar();

@@ -58,7 +58,7 @@ namespace LightsUp.GameComponents
 
             _ParticleEffect.LoadContent();
 
-            this.DrawOrder = 8;
+            this.DrawOrder = Global.SPARKLE_DRAW_ORDER;
         }
         #endregion
 

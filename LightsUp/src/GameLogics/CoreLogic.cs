@@ -18,7 +18,7 @@ namespace LightsUp.GameLogics
     public class CoreLogic
     {
         public static bool GamePaused = false;
-        public static Bubble[,] Bubbles = new Bubble[8, 5];
+        public static Bubble[,] Bubbles = new Bubble[Global.BOARD_ROW_COUNT, Global.BOARD_COLUMN_COUNT];
         public static List<Bug> Bugs = new List<Bug>();
         public static GameLevel CurrentGameLevel = null;
         public static IGamePage CurrentGamePage;
@@ -85,7 +85,7 @@ namespace LightsUp.GameLogics
 
             // The grid is replaced before loading, so restored or newly dropped cells never meet
             // cells from a previous game.
-            Bubbles = new Bubble[8, 5];
+            Bubbles = new Bubble[Global.BOARD_ROW_COUNT, Global.BOARD_COLUMN_COUNT];
             Gifts.Clear();
             Bugs.Clear();            
 
@@ -259,7 +259,7 @@ namespace LightsUp.GameLogics
                     relatedBubbles.Add(relatedBubble);
             }
 
-            for (int x = bomb.Board_X; x < 5; x++)
+            for (int x = bomb.Board_X; x < Global.BOARD_COLUMN_COUNT; x++)
             {
                 Bubble relatedBubble = Bubbles[bomb.Board_Y, x];
                 if (relatedBubble != null)
@@ -274,7 +274,7 @@ namespace LightsUp.GameLogics
             }
 
             if (bomb.Board_Y < 7)
-                for (int y = bomb.Board_Y + 1; y < 8; y++)
+                for (int y = bomb.Board_Y + 1; y < Global.BOARD_ROW_COUNT; y++)
                 {
                     Bubble relatedBubble = Bubbles[y, bomb.Board_X];
                     if (relatedBubble != null)
@@ -316,9 +316,9 @@ namespace LightsUp.GameLogics
             InitBubbleTypePool();
             // Only empty slots are filled, row by row, so cells placed by InitTutorialCells or
             // left over from an earlier round stay as they are.
-            for (int Board_Y = 0; Board_Y < 8; Board_Y++)
+            for (int Board_Y = 0; Board_Y < Global.BOARD_ROW_COUNT; Board_Y++)
             {
-                for (int Board_X = 0; Board_X < 5; Board_X++)
+                for (int Board_X = 0; Board_X < Global.BOARD_COLUMN_COUNT; Board_X++)
                 {
                     if (Bubbles[Board_Y, Board_X] == null)
                     {
@@ -532,8 +532,8 @@ namespace LightsUp.GameLogics
                 gifts = new List<Gift>();
                 foreach (GiftType giftType in CurrentGameLevel.GiftQueue)
                 {
-                    int randomBoardY = random.Next(8);
-                    int randomBoardX = random.Next(5);
+                    int randomBoardY = random.Next(Global.BOARD_ROW_COUNT);
+                    int randomBoardX = random.Next(Global.BOARD_COLUMN_COUNT);
                     bool ensureDistribution = false;
                     // Positions are redrawn until the cell holds no gift and no bug. Gifts already
                     // includes the gifts placed earlier in this loop, so no two gifts share a
@@ -555,8 +555,8 @@ namespace LightsUp.GameLogics
                         occupiedByBug = Bubbles[randomBoardY, randomBoardX].AttachedBug != null;
                         if (occupiedByOtherGift || occupiedByBug)
                         {
-                            randomBoardY = random.Next(8);
-                            randomBoardX = random.Next(5);
+                            randomBoardY = random.Next(Global.BOARD_ROW_COUNT);
+                            randomBoardX = random.Next(Global.BOARD_COLUMN_COUNT);
                         }
                         else
                             ensureDistribution = true;
@@ -616,7 +616,7 @@ namespace LightsUp.GameLogics
                 List<Bubble> candidates = new List<Bubble>();
                 // Bugs enter only through row 0, and each free top cell takes at most one new bug.
                 // Bugs beyond the number of free cells are not placed and are not added to Bugs.
-                for (int x = 0; x < 5; x++)
+                for (int x = 0; x < Global.BOARD_COLUMN_COUNT; x++)
                 {
                     Bubble bubble = Bubbles[0, x];
                     if (bubble.AttachedBug == null)

@@ -551,10 +551,10 @@ namespace LightsUp
                 // New bubbles start above the visible board, at y = (Board_Y - 8) * 10: row 7
                 // starts at -10 and row 0 at -80. The x position uses the same Board_X * Width +
                 // 80 formula as the target.
-                bubble.SetPosition(bubble.Board_X * bubble.Width + 80, (bubble.Board_Y - 8) * 10);
+                bubble.SetPosition(bubble.Board_X * bubble.Width + Global.BoardOffset_X, (bubble.Board_Y - Global.BOARD_ROW_COUNT) * 10);
                 // Travel time is (10 - Board_Y) * 99 ms: row 7 takes 297 ms and row 0 takes 990
                 // ms, so lower rows land first.
-                bubble.MoveTo(bubble.Board_X * bubble.Width + 80, bubble.Board_Y * bubble.Height + 180,
+                bubble.MoveTo(bubble.Board_X * bubble.Width + Global.BoardOffset_X, bubble.Board_Y * bubble.Height + Global.BoardOffset_Y,
                     TimeSpan.FromMilliseconds((10 - bubble.Board_Y) * 99), null);
                 this.Components.Add(bubble);
             }
@@ -605,7 +605,7 @@ namespace LightsUp
         {
             // Walks columns left to right and rows bottom to top. Only bugs attached to bubbles at
             // this moment are tracked.
-            for (int x = 0; x < 5; x++)
+            for (int x = 0; x < Global.BOARD_COLUMN_COUNT; x++)
             {
                 for (int y = 7; y >= 0; y--)
                 {
@@ -661,7 +661,7 @@ namespace LightsUp
             {
                 this.Components.Add(item);
                 // Gifts enter from y = -40 above their column and move down to their cell.
-                item.SetPosition(item.AttachedToCell.Board_X * item.AttachedToCell.Width + 80, -40);
+                item.SetPosition(item.AttachedToCell.Board_X * item.AttachedToCell.Width + Global.BoardOffset_X, -40);
                 item.MoveTo(item.WhereItShouldBe, Global.GIFT_MOVEMENT_DURATION, null);
             }
             CoreLogic.CurrentGameState = GameState.Gifting;
@@ -1111,7 +1111,7 @@ namespace LightsUp
         {
             List<Bubble> rowMembers = new List<Bubble>();
             rowMembers.Clear();
-            for (int x = 0; x < 5; x++)
+            for (int x = 0; x < Global.BOARD_COLUMN_COUNT; x++)
             {
                 Bubble current = CoreLogic.Bubbles[bubble.Board_Y, x];
                 rowMembers.Add(current);
@@ -1123,7 +1123,7 @@ namespace LightsUp
         {
             List<Bubble> rowMembers = new List<Bubble>();
             rowMembers.Clear();
-            for (int y = 0; y < 8; y++)
+            for (int y = 0; y < Global.BOARD_ROW_COUNT; y++)
             {
                 Bubble current = CoreLogic.Bubbles[y, bubble.Board_X];
                 rowMembers.Add(current);
@@ -1136,22 +1136,22 @@ namespace LightsUp
         List<Bubble> PrepareHorizontalDrag(Bubble bubble)
         {
             List<Bubble> result = new List<Bubble>();
-            for (int x = 0; x < 5; x++)
+            for (int x = 0; x < Global.BOARD_COLUMN_COUNT; x++)
             {
                 Bubble current = CoreLogic.Bubbles[bubble.Board_Y, x];
                 result.Add(current);
 
                 Bubble cloned = current.Clone();
-                cloned.Board_X = current.Board_X - 5;
+                cloned.Board_X = current.Board_X - Global.BOARD_COLUMN_COUNT;
                 cloned.Board_Y = bubble.Board_Y;
-                cloned.SetPosition(cloned.Board_X * cloned.Width + 80, bubble.Position.Y);
+                cloned.SetPosition(cloned.Board_X * cloned.Width + Global.BoardOffset_X, bubble.Position.Y);
                 result.Add(cloned);
                 this.Components.Add(cloned);
 
                 cloned = current.Clone();
-                cloned.Board_X = current.Board_X + 5;
+                cloned.Board_X = current.Board_X + Global.BOARD_COLUMN_COUNT;
                 cloned.Board_Y = bubble.Board_Y;
-                cloned.SetPosition(cloned.Board_X * cloned.Width + 80, bubble.Position.Y);
+                cloned.SetPosition(cloned.Board_X * cloned.Width + Global.BoardOffset_X, bubble.Position.Y);
                 result.Add(cloned);
                 this.Components.Add(cloned);
             }
@@ -1161,22 +1161,22 @@ namespace LightsUp
         List<Bubble> PrepareVerticalDrag(Bubble bubble)
         {
             List<Bubble> result = new List<Bubble>();
-            for (int y = 0; y < 8; y++)
+            for (int y = 0; y < Global.BOARD_ROW_COUNT; y++)
             {
                 Bubble current = CoreLogic.Bubbles[y, bubble.Board_X];
                 result.Add(current);
 
                 Bubble cloned = current.Clone();
                 cloned.Board_X = bubble.Board_X;
-                cloned.Board_Y = current.Board_Y - 8;
-                cloned.SetPosition(bubble.Position.X, cloned.Board_Y * cloned.Height + 180);
+                cloned.Board_Y = current.Board_Y - Global.BOARD_ROW_COUNT;
+                cloned.SetPosition(bubble.Position.X, cloned.Board_Y * cloned.Height + Global.BoardOffset_Y);
                 result.Add(cloned);
                 this.Components.Add(cloned);
 
                 cloned = current.Clone();
                 cloned.Board_X = bubble.Board_X;
-                cloned.Board_Y = current.Board_Y + 8;
-                cloned.SetPosition(bubble.Position.X, cloned.Board_Y * cloned.Height + 180);
+                cloned.Board_Y = current.Board_Y + Global.BOARD_ROW_COUNT;
+                cloned.SetPosition(bubble.Position.X, cloned.Board_Y * cloned.Height + Global.BoardOffset_Y);
                 result.Add(cloned);
                 this.Components.Add(cloned);
             }
@@ -1358,7 +1358,7 @@ namespace LightsUp
                 // The combo and chain banners share one sprite sheet and differ only by
                 // SourceRectangle.X. The row (Y) selects the tier.
                 ComboCongratulations.LoadSpriteSheet("Congratulations", 480, 150, 240, 75);
-                ComboCongratulations.DrawOrder = 10;
+                ComboCongratulations.DrawOrder = Global.BONUS_DRAW_ORDER;
                 ComboCongratulations.SourceRectangle.X = 0;
             }
 
@@ -1366,7 +1366,7 @@ namespace LightsUp
             {
                 ChainCongratulations = new MovableGameComponent(this);
                 ChainCongratulations.LoadSpriteSheet("Congratulations", 480, 150, 240, 75);
-                ChainCongratulations.DrawOrder = 10;
+                ChainCongratulations.DrawOrder = Global.BONUS_DRAW_ORDER;
                 ChainCongratulations.SourceRectangle.X = 480;
             }
 
@@ -1378,14 +1378,14 @@ namespace LightsUp
             if (ComboBonusScore == null)
             {
                 ComboBonusScore = new MovableGameComponent(this);
-                ComboBonusScore.DrawOrder = 10;
+                ComboBonusScore.DrawOrder = Global.BONUS_DRAW_ORDER;
                 ComboBonusScore.DrawColor = BonusColor;
             }
 
             if (ChainBonusScore == null)
             {
                 ChainBonusScore = new MovableGameComponent(this);
-                ChainBonusScore.DrawOrder = 10;
+                ChainBonusScore.DrawOrder = Global.BONUS_DRAW_ORDER;
                 ChainBonusScore.DrawColor = BonusColor;
             }
         }
@@ -1400,7 +1400,7 @@ namespace LightsUp
             }
 
             // Each kill beyond the first is worth 200: 2 kills give 200 and 4 kills give 600.
-            int bonus = 200 * (CoreLogic.CurrentRoundEnemyKill - 1);
+            int bonus = Global.COMBO_UNIT_PRICE * (CoreLogic.CurrentRoundEnemyKill - 1);
             CoreLogic.TopBar.AddScore(bonus);
 
             ComboBonusScore.LoadText(BonusFont, "+" + bonus.ToString());
@@ -1456,7 +1456,7 @@ namespace LightsUp
                 return;
 
             // 500 points per chain step: 1 gives 500 and 3 give 1500.
-            int bonus = 500 * CoreLogic.ChainCount;
+            int bonus = Global.CHAIN_UNIT_PRICE * CoreLogic.ChainCount;
             CoreLogic.TopBar.AddScore(bonus);
 
             ChainBonusScore.LoadText(BonusFont, "+" + bonus.ToString());
@@ -1752,13 +1752,13 @@ namespace LightsUp
             // 60 px inward during the introduction.
             PowerSourceLeft.SetPosition(-PowerSourceLeft.Width / 2, (float)this.ScreenHeight / 2f);
             // A negative draw order keeps the power sources behind the board components.
-            PowerSourceLeft.DrawOrder = -2;
+            PowerSourceLeft.DrawOrder = Global.POWER_SOURCE_DRAW_ORDER;
 
             PowerSourceRight = new MovableGameComponent(this);
             PowerSourceRight.LoadSpriteSheet("PowerSource", 60, 800, 30, 400);
             PowerSourceRight.SourceRectangle.X = 60;
             PowerSourceRight.SetPosition((float)ScreenWidth + PowerSourceRight.Width / 2, (float)ScreenHeight / 2f);
-            PowerSourceRight.DrawOrder = -2;
+            PowerSourceRight.DrawOrder = Global.POWER_SOURCE_DRAW_ORDER;
         }
 
         void ShowIntroduction()
@@ -1787,7 +1787,7 @@ namespace LightsUp
             {
                 this.EscapeWarning = new MovableGameComponent(this);
                 this.EscapeWarning.LoadBaseTexture("EscapeWarning");
-                this.EscapeWarning.DrawOrder = 7;
+                this.EscapeWarning.DrawOrder = Global.ESCAPE_WARNING_DRAW_ORDER;
                 this.EscapeWarning.SetPosition(Global.ESCAPE_WARNING_POSITION);
             }
             else
