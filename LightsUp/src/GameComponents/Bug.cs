@@ -55,7 +55,7 @@ namespace LightsUp.GameComponents
         private MovableGameComponent Score;
         #endregion
 
-        public Bug(IGamePage gamePage, BugType BugType, Bubble cellToAttach = null) : base(gamePage)
+        public Bug(IGamePage gamePage, BugType bugType, Bubble cellToAttach = null) : base(gamePage)
         {
             // The sheet and the sound are static, so they are loaded once by the first bug and
             // shared by all of them.
@@ -78,7 +78,7 @@ namespace LightsUp.GameComponents
             InitEyes();
 
             // Type has more priority
-            this.BugType = BugType;
+            this.BugType = bugType;
             // Attaching also sets the cell's AttachedBug and copies its board coordinates.
             this.AttachedToCell = cellToAttach;
         }
